@@ -53,6 +53,9 @@ public class GymDanceButtonController : GameView
     [Inject]
     public GymData gymData { get; set; }
 
+    [Inject]
+    public GoldFlyToScoreBarFinishSignal goldFlyToScoreBarFinishSignal { get; set; }
+
 	private int maxCount = 0;
 
     protected override void Start()
@@ -88,6 +91,7 @@ public class GymDanceButtonController : GameView
         gymData.gymClickButtonSignal.AddListener(OnButtonClick);
         gymData.gymClickPerfectSignal.AddListener(OnClickPerfect);
         gymData.gymStartGameSignal.AddListener(StartGame);
+        goldFlyToScoreBarFinishSignal.AddListener(OnbuttonEffectOver);
     }
 
     protected override void RemoveListeners()
@@ -96,6 +100,7 @@ public class GymDanceButtonController : GameView
         gymData.gymClickButtonSignal.RemoveListener(OnButtonClick);
         gymData.gymClickPerfectSignal.RemoveListener(OnClickPerfect);
         gymData.gymStartGameSignal.RemoveListener(StartGame);
+        goldFlyToScoreBarFinishSignal.RemoveListener(OnbuttonEffectOver);
 
         // The win loop never ends by itself, so it has to be stopped when this view is torn down.
         if (winAnimationCoroutine != null)

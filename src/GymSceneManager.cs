@@ -134,6 +134,7 @@ public class GymSceneManager : GameGenericSceneBase
     private void StopGame() {
         btnHome.SetActive(true);
         btnPause.SetActive(false);
+        SceneComplete();
     }
 
     protected override void initCharacter()

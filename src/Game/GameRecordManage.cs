@@ -927,7 +927,7 @@ namespace Game
             recordRole.Animation.animator.speed = 1.5f;
             ChangeAndPlayAnim(recordRole.Animation.animator, "dance_02");
             InitPlayerName(recordRole, "You");
-            InitBattlerName(battleRole, contestData.battlerName);
+            InitBattlerName(battleRole, recordVideoData.m_BattlerName);
             ShowPlayerName(true);
             GameCameraAniControl anim = GameCameraAniControl.CreateCameraAnim("CameraAnim/camera@contest_enter", CameraAnimRoot);
             anim.transform.localPosition = new Vector3(anim.transform.localPosition.x + this.m_CameraOffsetX, 0, anim.transform.localPosition.z + this.m_CameraOffsetZ);
@@ -1397,7 +1397,7 @@ namespace Game
         {
             if (data == null)
             {
-                yield return null;
+                yield break;
             }
 
             if (roleType == RoleType.Player)

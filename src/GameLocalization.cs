@@ -1,0 +1,25 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using LitJson;
+
+/// <summary>
+/// Texts by key, read once from Data/localization.json beside the program. A missing key returns
+/// the key itself.
+/// </summary>
+public static class GameLocalization
+{
+    private static Dictionary<string, string> texts;
+
+    public static string Get(string key)
+    {
+        if (texts == null)
+        {
+            string path = Path.Combine(AppContext.BaseDirectory, "Data", "localization.json");
+            texts = JsonMapper.ToObject<Dictionary<string, string>>(File.ReadAllText(path));
+        }
+
+        string text;
+        return texts.TryGetValue(key, out text) ? text : key;
+    }
+}

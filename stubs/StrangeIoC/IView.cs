@@ -1,0 +1,7 @@
+// Small working replacement for StrangeIoC: the marker interface of views.
+namespace strange.extensions.mediation.api
+{
+    public interface IView
+    {
+    }
+}
