@@ -18,9 +18,6 @@ namespace Example
     {
         public const string Name = "Clinic";
 
-        /// <summary>An empty scene the player comes from (outside this code), so the back key has somewhere to go.</summary>
-        public const string Home = "Home";
-
         public static readonly GameClinicItemId[] TopSet = { GameClinicItemId.Spray, GameClinicItemId.Cotton, GameClinicItemId.IceBag, GameClinicItemId.Perspective };
         public static readonly GameClinicItemId[] BottomSet = { GameClinicItemId.Injector, GameClinicItemId.Pill, GameClinicItemId.Thermometer, GameClinicItemId.Stethoscope };
 
@@ -61,7 +58,6 @@ namespace Example
             GameObject pill = Host.Prefab("clinic/Pill", go => go.AddComponent<Animation>().AddClip(new AnimationClip("pill_take", 1f), "pill_take"));
             GameObject cup = Host.Prefab("clinic/Cup", go => { });
             Host.Scene(Name, root => Build(root, iceBag, pill, cup));
-            Host.Scene(Home, root => { });
         }
 
         static Material RedMaterial(string name)
@@ -248,8 +244,7 @@ namespace Example
             });
             binder.GetInstance<EndSceneSignal>().AddListener(id => host.Say("end-of-scene signal: " + id));
 
-            host.Load(Home);
-            TallenorMainController.EnterScene(TallenorSceneID.Clinic);
+            host.Enter(Name);
             DragAllowed = true;
             binder.GetInstance<ClinicItemDragSingal>().AddListener(on => DragAllowed = on);
             binder.GetInstance<ClinicTipsSignal>().AddListener((id, on) => host.Say("hint " + (on ? "shown" : "hidden") + ": " + id));

@@ -84,6 +84,7 @@ namespace Example
             GameObject countDown = Host.Obj("CountDown", canvas);
             GameObject pausePanel = Host.Obj("PausePanel", canvas);
             Host.Button("GymBtnPlay", pausePanel.transform);
+            Host.Button("GymBtnHome", pausePanel.transform);
             GameObject buttonPanel = Host.Obj("CombooButPanel", canvas);
             GameObject scoreBar = Host.Obj("ScoreBar", canvas);
             scoreBar.transform.localPosition = new Vector3(-400f, 300f, 0f);
@@ -313,14 +314,13 @@ namespace Example
                 case "pause":
                 case "play":
                 case "home":
-                    string name = step == "pause" ? "GymBtnPause" : step == "play" ? "GymBtnPlay" : "GymBtnHome";
-                    host.Say("step: tap " + name);
-                    GameObject button = GameObject.Find(name);
+                    GameObject button = OnScreenButton(m, step);
                     if (button == null)
                     {
-                        host.Say("  " + name + " is not on screen");
+                        host.Say("step: " + step + ", but its button is not on screen");
                         return false;
                     }
+                    host.Say("step: tap " + button.name + (button.transform.parent.name == "PausePanel" ? " on the pause panel" : ""));
                     host.Tap(button);
                     if (step == "pause" && Manager != null)
                     {
@@ -342,8 +342,15 @@ namespace Example
                     return false;
             }
 
-            if (!host.RunUntil(() => Manager == null || NextButton() != null, 10f) || Manager == null)
+            if (m != null && Paused(m))
             {
+                host.Say("step: " + step + ", but the pause panel covers the buttons");
+                return false;
+            }
+            if (!host.RunUntil(() => RoundOver() || NextButton() != null, 10f) || RoundOver())
+            {
+                if (RoundOver())
+                    return false;
                 host.Say("step: " + step + ", but no button came");
                 return false;
             }
@@ -368,6 +375,18 @@ namespace Example
             return true;
         }
 
+        /// <summary>The button a player can see for pause/play/home: the top ones, or those on the pause panel while it is shown.</summary>
+        static GameObject OnScreenButton(GymSceneManager m, string step)
+        {
+            if (m == null)
+                return null;
+            if (step == "pause")
+                return m.btnPause.activeSelf ? m.btnPause : null;
+            if (step == "home" && m.btnHome.activeSelf)
+                return m.btnHome;
+            return Paused(m) ? Host.Get<GameObject>(m, "m_PausePanle").transform.Find(step == "play" ? "GymBtnPlay" : "GymBtnHome").gameObject : null;
+        }
+
         /// <summary>Whether the round is over (or the gym was left).</summary>
         public static bool RoundOver()
         {
@@ -389,7 +408,7 @@ namespace Example
                 }
                 if (!progress && !RoundOver())
                 {
-                    host.Say("the steps deal with no button: the round goes on without the player");
+                    host.Say("the steps deal with no button: stopping here");
                     return;
                 }
             }

@@ -58,7 +58,7 @@ namespace Example
             Host.Prefab("Stage/stage_lights_01", go => Host.Obj("Spots", go.transform, typeof(ParticleSystem)));
             Host.Prefab("Stage/stage_speaker_01", go => go.AddComponent<AudioSource>().clip = new AudioClip("stage_music_01", 90f));
             Host.Prefab("Music/battler_music_01", go => go.AddComponent<AudioSource>().clip = new AudioClip("battler_music_01", 90f));
-            Host.Prefab("Popup/Panel_VotePop", go => { Host.Picture("VideoImage", go.transform); Host.Button("VoteButton", go.transform); });
+            Host.Prefab("Popup/Panel_VotePop", go => Host.Picture("VideoImage", go.transform));
             foreach (string e in new[] { "Light_0", "Light_1", "Smoke_0", "Smoke_1", "Firework_0", "BodyEffect_0", "BodyEffect_1" })
             {
                 Host.Prefab("ContestEffect/" + e, go =>
@@ -197,7 +197,7 @@ namespace Example
                     host.Say(Stamp("tap: RecordPause"));
                     host.Tap(ui.Find("RecordPause").gameObject);
                     host.Run(2f);
-                    host.Say(Stamp("tap: RecordPause"));
+                    host.Say(Stamp("tap: RecordPause (2 s later)"));
                     host.Tap(ui.Find("RecordPause").gameObject);
                 }
                 if (due(returnAt))
@@ -312,7 +312,7 @@ namespace Example
             Renderer flag = Host.Get<GameObject>(m, "flag").GetComponent<Renderer>();
             MusicManager music = strange.extensions.context.impl.Context.firstContext.injectionBinder.GetInstance<MusicManager>();
 
-            host.Watch("video", () => video.gameObject.activeSelf ? "shown" : "hidden");
+            host.Watch("video", Stamped(() => video.gameObject.activeSelf, () => video.gameObject.activeSelf ? "shown" : "hidden"));
             host.Watch("loading", () => TallenorLoadingControl.IsShowing ? "on" : "off");
             host.Watch("replay UI", () => ui.activeInHierarchy ? "shown" : "hidden");
             host.Watch("camera", () => !cam.gameObject.activeSelf ? "off" : "on, depth " + cam.depth + (cam.targetTexture != null ? ", into " + cam.targetTexture.name : ", to screen"));
@@ -332,7 +332,7 @@ namespace Example
             }
             host.Watch("versus card", () => vs.activeSelf ? Side(vs, "Player") + Side(vs, "Battler") : null);
             host.Watch("name tags", () => Tags(m));
-            host.Watch("round banner", () => round.activeInHierarchy ? Plain(round.GetComponentInChildren<Text>().text) : null);
+            host.Watch("round banner", () => round.activeInHierarchy ? round.GetComponentInChildren<Text>().text : null);
             host.Watch("turn banner", Stamped(() => turn.activeInHierarchy ? turnText.text : null, () => turnText.text));
             host.Watch("audio", () => Audio(m, music));
             host.Watch("effects", () => Names(effects, t =>

@@ -165,8 +165,8 @@ public class ClinicSceneManager: GameGenericSceneBase
         }
         
 
-        // Perspective has no clip in TallenorClinicData, so it gets null here and the block is
-        // skipped.
+        // Perspective has no clip in TallenorClinicData, so it gets null here, the block is
+        // skipped and dragging unlocks at once.
         CCAnimationData animData = clinicData.GetItemAnim(id);
         if (animData != null)
         {
@@ -174,12 +174,11 @@ public class ClinicSceneManager: GameGenericSceneBase
             // The wait matches the clip length, so dragging unlocks when the clip ends and not
             // before.
             yield return new WaitForSeconds(clinicModel.Animation.GetAnimatinClipLength(animData));
+        }
 
-            if (id != GameClinicItemId.Spray && id != GameClinicItemId.Cotton) 
-            {
-                itemDragSignal.Dispatch(true);
-            }
-            
+        if (id != GameClinicItemId.Spray && id != GameClinicItemId.Cotton) 
+        {
+            itemDragSignal.Dispatch(true);
         }
     }
 

@@ -36,6 +36,7 @@ public class ClinicTreatItemView : GameView, IBeginDragHandler, IDragHandler, IE
     private bool m_CanDrag = true;
     private bool m_IsDragging;
     private bool m_TipShown;
+    private bool m_WinPending;
     private Vector3 m_SlotPos;
 
     protected override void Start()
@@ -57,9 +58,22 @@ public class ClinicTreatItemView : GameView, IBeginDragHandler, IDragHandler, IE
         base.RemoveListeners();
     }
 
+    /// <summary>
+    /// A tool whose effect moved it (the syringe) goes back to its slot once dragging is allowed again.
+    /// </summary>
     private void SetDragEnable(bool enable)
     {
         m_CanDrag = enable;
+        if (enable && !m_IsDragging)
+            transform.localPosition = m_SlotPos;
+        if (enable && m_WinPending)
+            PlayWin();
+    }
+
+    private void PlayWin()
+    {
+        m_WinPending = false;
+        clinicPlayWinAnim.Dispatch();
     }
 
     public void OnBeginDrag(PointerEventData eventData)
@@ -113,7 +127,13 @@ public class ClinicTreatItemView : GameView, IBeginDragHandler, IDragHandler, IE
         if (anim != null)
             anim.Play();
 
+        // The win follows the patient's reaction to the last tool: a tool that locks dragging
+        // unlocks it when its reaction ends.
         if (!wasAllComplete && clinicData.isAllComplete)
-            clinicPlayWinAnim.Dispatch();
+        {
+            m_WinPending = true;
+            if (m_CanDrag)
+                PlayWin();
+        }
     }
 }

@@ -38,7 +38,11 @@ public class ClinicTests
         }
         Assert.True(data.isAllComplete);
         foreach (GameClinicItemId id in all)
+        {
+            data.SetClinicItemState(id, false);
             data.SetClinicItemState(id, true);
+        }
+        Assert.True(data.isAllComplete);
         Assert.Equal(8, stars.Count);
         Assert.All(stars, n => Assert.Equal(5, n));
     }

@@ -126,8 +126,6 @@ public class ResultsTests
         UnityEngine.UI.Text style = Host.Get<UnityEngine.UI.Text>(Host.Get<ScoreProgress[]>(popup, "allProgress")[0], "m_ScoreText");
         host.Watch("style bar now", () => style.text);
         ResultsScene.FinishFinal(host, popup, how);
-        string after = w.ToString().Substring(w.ToString().IndexOf("step: " + (how == "skip" ? "tap" : "back")));
-        Assert.DoesNotContain("style bar now", after.Replace("style bar now: 95/100", ""));
         for (int i = 1; i <= 3; i++)
             Assert.Single(Values(w, "judge " + i));
         Assert.Equal(new[] { "95/100" }, Values(w, "Fitness bar"));
@@ -136,5 +134,8 @@ public class ResultsTests
         Assert.Equal(new[] { "+300" }, Values(w, "fans text"));
         Assert.Equal(new[] { "hidden", "shown" }, Values(w, "close button"));
         Assert.Equal(new[] { ResultsScene.PopupKey }, Values(w, "popup closed"));
+        // The bar animating when the skip comes must not move off its end value afterwards.
+        string after = w.ToString().Substring(w.ToString().IndexOf("step: " + (how == "skip" ? "tap" : "back")));
+        Assert.DoesNotContain("style bar now", after.Replace("style bar now: 95/100", ""));
     }
 }

@@ -19,14 +19,19 @@ namespace Game
 
         const float FillTime = 0.5f;
 
+        private int m_FillRun;
+
         /// <summary>
-        /// Fills the bar from 0 to score over 0.5 s.
+        /// Fills the bar from 0 to score over 0.5 s; a later SetProgress or SetProgressNoAnim ends it.
         /// </summary>
         public IEnumerator SetProgress(int score)
         {
+            int run = ++m_FillRun;
             float time = 0;
             while (time < FillTime)
             {
+                if (run != m_FillRun)
+                    yield break;
                 time += Time.deltaTime;
                 ShowScore(Mathf.Lerp(0, score, time / FillTime));
                 yield return null;
@@ -36,6 +41,7 @@ namespace Game
 
         public void SetProgressNoAnim(int score)
         {
+            m_FillRun++;
             ShowScore(score);
         }
 
