@@ -17,9 +17,6 @@ namespace Example
     {
         public const string Name = "Gym";
 
-        /// <summary>How the game enters the gym (EnterScene names the scene after the value).</summary>
-        enum Entry { Gym }
-
         static readonly string[] Steps = { "perfect", "good", "miss", "pause", "play", "home", "back", "apppause" };
 
         /// <summary>A spawned tap button (a double one has two halves) and what the player did with each half.</summary>
@@ -135,16 +132,6 @@ namespace Example
             }
         }
 
-        public static GymDanceButtonController Dance
-        {
-            get { return GameObject.Find("GymDanceButtonController").GetComponent<GymDanceButtonController>(); }
-        }
-
-        public static GymData Data(GymSceneManager m)
-        {
-            return m.gymData;
-        }
-
         /// <summary>The animator state of the player's character.</summary>
         public static string Stage(GymSceneManager m)
         {
@@ -165,15 +152,13 @@ namespace Example
         /// <summary>The text of the coach's story dialog, null when it is not up.</summary>
         public static string DialogText()
         {
-            Transform d = TallenorMainController.Instance.popupRoot != null ? TallenorMainController.Instance.popupRoot : TallenorMainController.Instance.transform;
-            Transform dialog = d.Find("StoryDialog");
-            return dialog == null ? null : dialog.Find("DialogText").GetComponent<Text>().text;
+            Transform t = TallenorMainController.Instance.popupRoot.Find("StoryDialog/DialogText");
+            return t == null ? null : t.GetComponent<Text>().text;
         }
 
         public static GameObject DialogButton()
         {
-            Transform d = TallenorMainController.Instance.popupRoot != null ? TallenorMainController.Instance.popupRoot : TallenorMainController.Instance.transform;
-            Transform b = d.Find("StoryDialog/DialogButton");
+            Transform b = TallenorMainController.Instance.popupRoot.Find("StoryDialog/DialogButton");
             return b == null ? null : b.gameObject;
         }
 
@@ -195,8 +180,7 @@ namespace Example
                 if (Buttons.Exists(b => ReferenceEquals(b.Root, t)))
                     continue;
                 Spawned s = new Spawned { Number = Buttons.Count + 1, Root = t };
-                DanceSceneDoubleButton two = t.GetComponent<DanceSceneDoubleButton>();
-                s.Double = two != null;
+                s.Double = t.GetComponent<DanceSceneDoubleButton>() != null;
                 s.Halves = s.Double ? t.GetComponentsInChildren<DanceSceneButton>() : new[] { t.GetComponent<DanceSceneButton>() };
                 s.Outcome = new string[s.Halves.Length];
                 Buttons.Add(s);
@@ -226,24 +210,24 @@ namespace Example
             binder.GetInstance<GoldFlyToScoreBarFinishSignal>().AddListener(v => host.Say("coin arrived at the score bar: +" + v));
             Buttons.Clear();
 
-            TallenorMainController.EnterScene(Entry.Gym);
+            host.Enter(Name);
             GymSceneManager m = Manager;
             Func<bool> here = () => Manager == m && m != null;
             host.Watch("grade", () =>
             {
-                if (!here() || Data(m).gymCrtGrade == GYMGrade.None)
+                if (!here() || m.gymData.gymCrtGrade == GYMGrade.None)
                     return null;
-                GymData d = Data(m);
+                GymData d = m.gymData;
                 return d.gymCrtGrade + " (pace " + d.delayTime + " s, double-button ratio " + d.DoubleButtonRatio + ")";
             });
             host.Watch("top button", () => here() ? (m.btnHome.activeSelf ? "GymBtnHome" : "") + (m.btnPause.activeSelf ? "GymBtnPause" : "") : null);
-            host.Watch("round", () => here() ? Data(m).gameState.ToString() : null);
+            host.Watch("round", () => here() ? m.gymData.gameState.ToString() : null);
             host.Watch("pause panel", () => here() ? (Paused(m) ? "shown" : "hidden") + ", time scale " + Time.timeScale : null);
             host.Watch("button", TrackButtons);
             host.Watch("combo", () => here() ? Text("CombooPanel") : null);
-            host.Watch("score text", () => here() && Text("ScorePanel") == Data(m).ScoreNum.ToString() ? Text("ScorePanel") : null);
+            host.Watch("score text", () => here() && Text("ScorePanel") == m.gymData.ScoreNum.ToString() ? Text("ScorePanel") : null);
             host.Watch("perfect", () => here() ? Text("PerfectPanel") : null);
-            host.Watch("gold score", () => here() ? Data(m).goldScore.ToString() : null);
+            host.Watch("gold score", () => here() ? m.gymData.goldScore.ToString() : null);
             host.Watch("stage clip", () => here() ? Stage(m) : null);
             host.Watch("dialog", DialogText);
             host.Frame();
@@ -255,7 +239,6 @@ namespace Example
         {
             host.RunUntil(() => GameObject.Find("EasyButton") != null, 2f);
             host.Run(0.5f);
-            host.Say("popup up: GymSelectGradePopup");
             if (grade == "back")
             {
                 host.Say("step: back key on the grade popup");
@@ -270,7 +253,6 @@ namespace Example
             if (!host.RunUntil(() => GameObject.Find("GymDescCloseButton") != null, 2f))
                 return;
             host.Run(0.5f);
-            host.Say("popup up: GymHowToPlayPopup");
             host.Say("step: tap GymDescCloseButton");
             host.Tap(GameObject.Find("GymDescCloseButton"));
         }
@@ -391,14 +373,22 @@ namespace Example
         public static bool RoundOver()
         {
             GymSceneManager m = Manager;
-            return m == null || Data(m).gameState == GYMGameState.Over;
+            return m == null || m.gymData.gameState == GYMGameState.Over;
         }
 
-        /// <summary>Repeats the steps until the round ends, the gym is left, or a whole pass deals with no button.</summary>
+        /// <summary>
+        /// Repeats the steps until the round ends, the gym is left, a whole pass deals with no button, or
+        /// 200 passes (misses alone never end a round).
+        /// </summary>
         public static void Play(Host host, IList<string> steps)
         {
-            while (!RoundOver())
+            for (int pass = 0; !RoundOver(); pass++)
             {
+                if (pass == 200)
+                {
+                    host.Say("the round has not ended after 200 passes of the steps: stopping here");
+                    return;
+                }
                 bool progress = false;
                 foreach (string step in steps)
                 {

@@ -30,7 +30,7 @@ namespace TallenorPlay
         }
     }
 
-    public class TallenorStoryDialogManager
+    public class TallenorStoryDialogManager : IBackButtonListener
     {
         public static TallenorStoryDialogManager Instance { get; } = new TallenorStoryDialogManager();
 
@@ -51,6 +51,7 @@ namespace TallenorPlay
 
             // The dialog goes at the click itself, so it never outlives a scene the click leaves.
             TallenorUIButtonClickSignal clickSignal = Context.firstContext.injectionBinder.GetInstance<TallenorUIButtonClickSignal>();
+            BackButtonService backButtons = Context.firstContext.injectionBinder.GetInstance<BackButtonService>();
             bool clicked = false;
             Action<TallenorUINormalButton> onClick = null;
             onClick = clickedButton =>
@@ -59,14 +60,23 @@ namespace TallenorPlay
                     return;
                 clicked = true;
                 clickSignal.RemoveListener(onClick);
+                backButtons.RemoveListener(this);
                 UnityEngine.Object.Destroy(dialog);
             };
             clickSignal.AddListener(onClick);
 
+            // With backEvent the dialog takes the back key while it is up.
+            if (model.backEvent)
+                backButtons.AddListener(this);
             while (!clicked)
                 yield return null;
             if (onDone != null)
                 onDone();
+        }
+
+        public bool HandleBackButtonPress()
+        {
+            return true;
         }
     }
 }
