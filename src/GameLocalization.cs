@@ -4,8 +4,7 @@ using System.IO;
 using LitJson;
 
 /// <summary>
-/// Texts by key, read once from Data/localization.json beside the program. A missing key returns
-/// the key itself.
+/// Texts by key, read once from Data/localization.json beside the program.
 /// </summary>
 public static class GameLocalization
 {
@@ -19,7 +18,6 @@ public static class GameLocalization
             texts = JsonMapper.ToObject<Dictionary<string, string>>(File.ReadAllText(path));
         }
 
-        string text;
-        return texts.TryGetValue(key, out text) ? text : key;
+        return texts[key];
     }
 }

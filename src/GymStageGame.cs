@@ -11,12 +11,16 @@ public abstract class GymStageGame : MonoBehaviour
     /// </summary>
     protected abstract string Clip { get; }
 
+    private GymData gymData
+    {
+        get { return GetComponent<GymDanceButtonController>().gymData; }
+    }
+
     /// <summary>
     /// Plays the loop clip and allows buttons to spawn.
     /// </summary>
     public void LaunchGame()
     {
-        GymData gymData = GetComponent<GymDanceButtonController>().gymData;
         gymData.m_CharacterControl.gymAnimtion.animator.Play(Clip);
         gymData.isCanCreateGymBtn = true;
     }
@@ -26,7 +30,6 @@ public abstract class GymStageGame : MonoBehaviour
     /// </summary>
     public void TerminateGame()
     {
-        GymData gymData = GetComponent<GymDanceButtonController>().gymData;
         gymData.isCanCreateGymBtn = false;
         gymData.m_CharacterControl.gymAnimtion.animator.Play(Clip + "_end");
     }

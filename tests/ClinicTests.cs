@@ -73,6 +73,7 @@ public class ClinicTests
 
     [Theory]
     [InlineData(GameClinicItemId.Spray, false, 0f)]
+    [InlineData(GameClinicItemId.Perspective, false, 0f)]
     [InlineData(GameClinicItemId.IceBag, true, 3f)]
     [InlineData(GameClinicItemId.Stethoscope, true, 4f)]
     public void SomeToolsLockDraggingUntilTheirClipEnds(GameClinicItemId id, bool locks, float unlockAfter)

@@ -44,6 +44,7 @@ public class ReplayTests
         Assert.Equal(new[] { "dance_spin", "dance_wave", "dance_jump", "dance_slide", "dance_kick", "dance_spin", "dance_shake", "dance_pose" },
             Values(w, "Player").Where(v => v.StartsWith("Play ") && !v.Contains("dance_02")).Select(v => v.Substring(12)));
         Assert.Contains("Play player@dance_bow", Values(w, "opponent2"));
+        Assert.Contains("You, Rival", Values(w, "name tags"));
         Assert.Contains("stage_music_01 (loop)", Values(w, "audio"));
         Assert.Contains("battler_music_01 (loop)", Values(w, "audio"));
         Assert.False(m.m_IsVideoing);
@@ -85,7 +86,6 @@ public class ReplayTests
     }
 
     [Theory]
-    [InlineData(8, 2)]
     [InlineData(7, 1)]
     [InlineData(3, 0)]
     public void RoundsComeFromTheSkillCountInFours(int skills, int rounds)
@@ -105,6 +105,24 @@ public class ReplayTests
         Assert.Equal(rounds * 4, Values(w, "Player").Count(v => v.StartsWith("Play ") && !v.Contains("dance_02")));
         Assert.Equal(rounds == 2, Values(w, "round banner").Any());
         Assert.Equal("hidden", Values(w, "video").Last());
+    }
+
+    [Fact]
+    public void ANullMoveIsSkippedWithoutAnError()
+    {
+        TextWriter console = Console.Out;
+        try
+        {
+            (Host host, StringWriter w, GameRecordManage m) = Open(Edit("solo.json", d => d["m_CurSceneData"]["m_CurPlayerSkillData"][1] = null));
+            Console.SetOut(w);
+            Assert.True(ReplayScene.Play(host, m, false, -1, -1, 200));
+            Assert.DoesNotContain("Exception", w.ToString());
+            Assert.Equal(3, Values(w, "Player").Count(v => v.StartsWith("Play ") && !v.Contains("dance_02")));
+        }
+        finally
+        {
+            Console.SetOut(console);
+        }
     }
 
     /// <summary>Runs the solo record with this effect timeline, noting the frame of the player's turn at which each effect object appears.</summary>

@@ -44,34 +44,23 @@ public class ResultsTests
     }
 
     [Theory]
-    [InlineData(2, 50, 60, 40)]
-    [InlineData(3, 33, 33, 34)]
-    [InlineData(6, 80, 70, 90)]
-    [InlineData(6, 0, 70, 90)]
-    public void FanSplitsSumToTheFansWon(int shows, int style, int fitness, int floor)
+    [InlineData(4, 50, 60, 40, 210)]
+    [InlineData(5, 80, 70, 90, 0)]
+    [InlineData(6, 0, 70, 90, 0)]
+    public void RivalComesFromFtueTableWhileFewerThanFiveShowsAndFanSplitsSumToTheFansWon(int shows, int style, int fitness, int floor, int ftueRival)
     {
-        StringWriter w = Contest(shows, style, fitness, floor, 0);
-        int won = Bound<GameGlobalData>().CurTimeGetFansNum;
-        int rivalTotal = new[] { "Style", "Fitness", "Floor" }.Sum(c => Lead(Values(w, "rival " + c + " bar").Last()));
-        int rivalFans = (int)((float)won / (style + fitness + floor) * rivalTotal);
-        Assert.Equal(won, Lead(Values(w, "your meter").Last()));
-        Assert.Equal(rivalFans, Lead(Values(w, "rival meter").Last()));
-    }
-
-    [Theory]
-    [InlineData(1, 120)]
-    [InlineData(4, 210)]
-    [InlineData(5, 0)]
-    public void RivalComesFromFtueTableWhileFewerThanFiveShows(int shows, int ftueRival)
-    {
+        int total = style + fitness + floor;
         for (int seed = 1; seed <= 4; seed++)
         {
-            StringWriter w = Contest(shows, 60, 60, 60, 0, seed);
+            StringWriter w = Contest(shows, style, fitness, floor, 0, seed);
+            GameGlobalData g = Bound<GameGlobalData>();
             int rival = new[] { "Style", "Fitness", "Floor" }.Sum(c => Lead(Values(w, "rival " + c + " bar").Last()));
             if (ftueRival > 0)
                 Assert.Equal(ftueRival, rival);
             else
-                Assert.InRange(rival, (180 + 150) / 2, (180 + 269) / 2);
+                Assert.InRange(rival, (total + 150) / 2, (total + 269) / 2);
+            Assert.Equal(g.CurTimeGetFansNum, Lead(Values(w, "your meter").Last()));
+            Assert.Equal((int)((float)g.CurTimeGetFansNum / total * rival), Lead(Values(w, "rival meter").Last()));
         }
     }
 

@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 
 /// <summary>
@@ -7,50 +6,22 @@ using System.Collections.Generic;
 /// </summary>
 public class CountryJsonData
 {
-    static CountryJsonData s_Instance;
-    public static CountryJsonData Instance
-    {
-        get
-        {
-            if (s_Instance == null)
-            {
-                s_Instance = new CountryJsonData();
-            }
-            return s_Instance;
-        }
-    }
+    public static CountryJsonData Instance { get; } = new CountryJsonData();
 
     /// <summary>Two-letter code of the recorded player's country, such as "us".</summary>
     public string recordCountry;
 
-    const string DefaultFlag = "Flags/flag_default";
-    Dictionary<string, string> m_FlagPaths;
-
-    public CountryJsonData()
+    /// <summary>Countries with a flag, "Flags/flag_" + code.</summary>
+    static readonly HashSet<string> s_FlagCountries = new HashSet<string>()
     {
-        m_FlagPaths = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase)
-        {
-            { "us", "Flags/flag_us" },
-            { "gb", "Flags/flag_gb" },
-            { "cn", "Flags/flag_cn" },
-            { "fr", "Flags/flag_fr" },
-            { "de", "Flags/flag_de" },
-            { "jp", "Flags/flag_jp" },
-            { "br", "Flags/flag_br" },
-            { "il", "Flags/flag_il" },
-        };
-    }
+        "us", "gb", "cn", "fr", "de", "jp", "br", "il"
+    };
 
     /// <summary>
     /// The recorded country's flag path; an unknown or unset country gives the default flag.
     /// </summary>
     public string GetRecordCountryIcon()
     {
-        string path;
-        if (!string.IsNullOrEmpty(recordCountry) && m_FlagPaths.TryGetValue(recordCountry, out path))
-        {
-            return path;
-        }
-        return DefaultFlag;
+        return s_FlagCountries.Contains(recordCountry) ? "Flags/flag_" + recordCountry : "Flags/flag_default";
     }
 }

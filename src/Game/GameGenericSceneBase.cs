@@ -40,7 +40,7 @@ namespace Game
         public TallenorSceneID nextSceneId;
 
         /// <summary>
-        /// Where the player's role is made; this object's transform when unset.
+        /// Where the player's role is made.
         /// </summary>
         [SerializeField]
         protected Transform m_RoleRoot;
@@ -59,21 +59,21 @@ namespace Game
 
         protected virtual void initCharacter()
         {
-            m_CurRole = roleControl.CreateMainRole(m_RoleRoot != null ? m_RoleRoot : transform);
+            m_CurRole = roleControl.CreateMainRole(m_RoleRoot);
         }
 
         protected override void AddListeners()
         {
             base.AddListeners();
             buttonClickSignal.AddListener(OnButtonClick);
-            popupCloseSignal.AddListener(OnPopupCloseHandler);
+            popupCloseSignal.AddListener(OnPopupClose);
             backButtonService.AddListener(this);
         }
 
         protected override void RemoveListeners()
         {
             buttonClickSignal.RemoveListener(OnButtonClick);
-            popupCloseSignal.RemoveListener(OnPopupCloseHandler);
+            popupCloseSignal.RemoveListener(OnPopupClose);
             backButtonService.RemoveListener(this);
             base.RemoveListeners();
         }
@@ -81,11 +81,6 @@ namespace Game
         private void OnButtonClick(TallenorUINormalButton button)
         {
             OnButtonClickWithButtonName(button, button.ButtonKey);
-        }
-
-        private void OnPopupCloseHandler(string key)
-        {
-            OnPopupClose(key);
         }
 
         /// <summary>

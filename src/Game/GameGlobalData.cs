@@ -19,7 +19,7 @@ namespace Game
     public class GameGlobalData
     {
         /// <summary>
-        /// Fans a full score of 300 in one category earns before the show bonus.
+        /// A category earns BaseFansGain × score / 300 fans before the show bonus.
         /// </summary>
         public int BaseFansGain = 300;
 
@@ -55,20 +55,13 @@ namespace Game
         /// </summary>
         public int CurTimeGetFansNum;
 
-        Dictionary<string, string> roleConfigIds;
-
         public GameGlobalData()
         {
-            roleConfigIds = new Dictionary<string, string>();
-            roleConfigIds.Add(GameRoleID.Ava, "role_ava");
-            roleConfigIds.Add(GameRoleID.Coach, "role_coach");
-
             BattlerFTUEScore = new int[] { 120, 150, 180, 210 };
 
             curRoleInfos = new GameRoleInfos();
             curRoleInfos.roleId = GameRoleID.Ava;
             curRoleInfos.roleName = "Ava";
-            curRoleInfos.hairColorIndex = 0;
         }
 
         public string GetRoleId()
@@ -81,9 +74,7 @@ namespace Game
         /// </summary>
         public string GetRoleConfigID(string roleId)
         {
-            string configId;
-            roleConfigIds.TryGetValue(roleId, out configId);
-            return configId;
+            return roleId == GameRoleID.Ava ? "role_ava" : null;
         }
 
         /// <summary>

@@ -16,7 +16,6 @@ namespace Game
         TallenorRoleEntity m_Role;
         Vector3 m_StartPos;
         Vector3 m_TargetPos;
-        Vector3 m_Euler;
         float m_Length;
         float m_Elapsed;
 
@@ -32,7 +31,6 @@ namespace Game
             m_Role = role;
             m_TargetPos = targetPos;
             m_StartPos = targetPos + m_EnterOffset;
-            m_Euler = euler;
             m_Role.transform.localPosition = m_StartPos;
             m_Role.transform.localEulerAngles = euler;
             IsPlaying = true;
@@ -56,7 +54,6 @@ namespace Game
             if (t >= 1f)
             {
                 m_Role.transform.localPosition = m_TargetPos;
-                m_Role.transform.localEulerAngles = m_Euler;
                 Finish();
             }
         }

@@ -17,7 +17,7 @@ namespace Game
         /// </summary>
         public void ShowMedal(float score)
         {
-            m_ScoreText.text = score.ToString("0.0", CultureInfo.InvariantCulture);
+            ShowMedalNoAnim(score);
             transform.localScale = Vector3.zero;
             LeanTween.scale(gameObject, Vector3.one, 0.3f).setEase(LeanTweenType.easeOutBack);
         }

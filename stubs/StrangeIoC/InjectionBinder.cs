@@ -11,7 +11,6 @@ namespace strange.extensions.injector.api
         void Bind<T>();
         void Unbind<T>();
         T GetInstance<T>();
-        object GetInstance(Type t);
         void Inject(object target);
     }
 }

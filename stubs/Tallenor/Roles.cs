@@ -52,7 +52,6 @@ namespace ZenmeNia
         public GameMakeupData makeupData;
         public int hairColorIndex;
         public int skinColorIndex;
-        public bool flagHidden;
         public Dictionary<TallenorMakeupCategory, int> makeup = new Dictionary<TallenorMakeupCategory, int>();
 
         public TallenorRoleAnimation Animation { get { return GetComponent<TallenorRoleAnimation>(); } }
@@ -286,12 +285,10 @@ namespace ZenmeNia
     public class TallenorRoleShadow : MonoBehaviour
     {
         public float freezeY;
-        public bool followEnabled;
 
         public void EnableFollowFreezeY(float y)
         {
             freezeY = y;
-            followEnabled = true;
         }
     }
 
@@ -310,7 +307,6 @@ namespace ZenmeNia
 
         public void HideFlag(TallenorRoleEntity role)
         {
-            role.flagHidden = true;
         }
 
         /// <summary>Whether the role wears an item of category "hat".</summary>

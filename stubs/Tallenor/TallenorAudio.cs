@@ -6,7 +6,7 @@ using UnityEngine;
 /// <summary>
 /// Sounds by Resources path (an AudioClip) or by TallenorAudioID ("sound_effect/" + the id lower-cased).
 /// Shared sounds play on AudioSources of one kept object "TallenorAudio", made on first use.
-/// Nothing plays while IsOn is false. A null target is a no-op.
+/// A null target is a no-op.
 /// </summary>
 public static class TallenorAudio
 {
@@ -17,7 +17,7 @@ public static class TallenorAudio
     /// <summary>Every source this helper has started; what PauseAll reaches (the engine stand-in cannot list a scene's sources).</summary>
     static readonly HashSet<AudioSource> s_Started = new HashSet<AudioSource>();
 
-    public static bool IsOn { get; set; } = true;
+    public static bool IsOn { get; } = true;
 
     /// <summary>Only kept: the background music itself lives in the MusicManager.</summary>
     public static bool BgMusicPaused { get; private set; }
@@ -25,10 +25,6 @@ public static class TallenorAudio
     /// <summary>Plays on a shared source that is free (not playing, not paused), else on a new one.</summary>
     public static void PlaySound(string path, bool loop = false)
     {
-        if (!IsOn)
-        {
-            return;
-        }
         AudioSource source = FreeSharedSource();
         source.clip = Resources.Load<AudioClip>(path);
         StartSource(source, loop);
@@ -46,7 +42,7 @@ public static class TallenorAudio
     /// <summary>Plays on the target's own AudioSource, added if missing.</summary>
     public static void PlayOnTarget(GameObject target, string path, bool loop)
     {
-        if (target == null || !IsOn)
+        if (target == null)
         {
             return;
         }
@@ -70,7 +66,7 @@ public static class TallenorAudio
     /// <summary>Plays the clip that the target's AudioSource (on it, else in its children) already holds.</summary>
     public static void PlayTargetSound(GameObject target, bool loop)
     {
-        if (target == null || !IsOn)
+        if (target == null)
         {
             return;
         }

@@ -16,13 +16,10 @@ namespace TabTale
 /// <summary>A button: a click dispatches TallenorUIButtonClickSignal with the button.</summary>
 public class TallenorUINormalButton : MonoBehaviour, IPointerClickHandler
 {
-    [SerializeField]
-    private string m_ButtonKey;
-
-    /// <summary>The serialized key, else the object's name.</summary>
+    /// <summary>The object's name.</summary>
     public string ButtonKey
     {
-        get { return string.IsNullOrEmpty(m_ButtonKey) ? gameObject.name : m_ButtonKey; }
+        get { return gameObject.name; }
     }
 
     public void OnPointerClick(PointerEventData eventData)

@@ -58,20 +58,13 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>Runs ceil(seconds / FrameStep) frames, whatever Time.timeScale is.</summary>
-        public static void RunSeconds(float seconds)
-        {
-            int frames = (int)Math.Ceiling(seconds / FrameStep - 1e-4);
-            for (int i = 0; i < frames; i++) RunFrame();
-        }
-
         public static void ApplicationPause(bool pause)
         {
             foreach (Behaviour b in Behaviours()) if (b.awoken && IsRunning(b)) Send(b, "OnApplicationPause", pause);
         }
 
         /// <summary>Every IPointerClickHandler on go gets OnPointerClick. Returns whether one did.</summary>
-        public static bool Tap(GameObject go, Vector2 position = default(Vector2))
+        public static bool Tap(GameObject go, Vector2 position)
         {
             if (!inputEnabled || !go || !go.isLive || !go.activeInHierarchy) return false;
             var data = new PointerEventData { position = position, pointerEnter = go };
@@ -504,10 +497,8 @@ namespace UnityEngine
     {
         public static float timeScale { get; set; } = 1f;
         public static float deltaTime { get { return Engine.FrameStep * timeScale; } }
-        public static float unscaledDeltaTime { get { return Engine.FrameStep; } }
         /// <summary>Scaled game time at the start of this frame.</summary>
         public static float time { get { return (float)Engine.time; } }
-        public static int frameCount { get { return Engine.frameCount; } }
     }
 
     public enum KeyCode { Escape = 27 }
@@ -522,8 +513,6 @@ namespace UnityEngine
     /// <summary>Prints to Console.Out.</summary>
     public static class Debug
     {
-        public static void Log(object message) { Console.Out.WriteLine(message); }
-        public static void LogWarning(object message) { Console.Out.WriteLine(message); }
         public static void LogError(object message) { Console.Out.WriteLine(message); }
     }
 }

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum WrapMode { Default = 0, Once = 1, Loop = 2, PingPong = 4, ClampForever = 8 }
+    public enum WrapMode { Once = 1, Loop = 2 }
 
     public class Camera : Behaviour
     {
@@ -56,7 +56,6 @@ namespace UnityEngine
                 }
                 return m_Materials[0];
             }
-            set { SetFirst(value); ownMaterial = true; }
         }
 
         public Material[] materials
@@ -97,8 +96,6 @@ namespace UnityEngine
             textures = new Dictionary<string, Texture>(source.textures);
         }
 
-        public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
-
         /// <summary>An unset colour reads white.</summary>
         public Color GetColor(string name) { return colors.TryGetValue(name, out Color c) ? c : Color.white; }
         public void SetColor(string name, Color value) { colors[name] = value; }
@@ -108,15 +105,11 @@ namespace UnityEngine
         internal override Object CloneAsset() { return new Material(this); }
     }
 
-    public class Texture : Object
-    {
-        public int width { get; protected set; }
-        public int height { get; protected set; }
-    }
+    public class Texture : Object { }
 
     public class Texture2D : Texture
     {
-        public Texture2D(int width, int height) { this.width = width; this.height = height; }
+        public Texture2D(int width, int height) { }
 
         /// <summary>Stand-in: true for non-empty bytes.</summary>
         public bool LoadImage(byte[] data) { return data != null && data.Length > 0; }
@@ -124,25 +117,16 @@ namespace UnityEngine
 
     public class RenderTexture : Texture
     {
-        public int depth { get; set; }
-
-        public RenderTexture(int width, int height, int depth)
-        {
-            this.width = width;
-            this.height = height;
-            this.depth = depth;
-        }
+        public RenderTexture(int width, int height, int depth) { }
     }
 
     public class Sprite : Object
     {
-        public Texture2D texture { get; private set; }
-
         Sprite() { }
 
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot)
         {
-            return new Sprite { texture = texture, name = texture != null ? texture.name : "" };
+            return new Sprite { name = texture != null ? texture.name : "" };
         }
     }
 
@@ -249,7 +233,7 @@ namespace UnityEngine
         float remaining;
 
         /// <summary>The default clip (the first added if unset).</summary>
-        public AnimationClip clip { get { return m_Clip; } set { m_Clip = value; } }
+        public AnimationClip clip { get { return m_Clip; } }
 
         public bool isPlaying { get { return current != null; } }
 
@@ -280,10 +264,6 @@ namespace UnityEngine
             return true;
         }
 
-        public bool IsPlaying(string name) { return current != null && current.name == name; }
-
-        public void Stop() { current = null; }
-
         public int GetClipCount() { return states.Count; }
 
         public IEnumerator GetEnumerator() { return states.ToArray().GetEnumerator(); }
@@ -302,7 +282,7 @@ namespace UnityEngine
         }
     }
 
-    public enum AnimatorRecorderMode { Offline, Playback, Record }
+    public enum AnimatorRecorderMode { Offline, Playback }
 
     public struct AnimatorStateInfo
     {

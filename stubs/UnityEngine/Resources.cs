@@ -45,7 +45,6 @@ namespace UnityEngine
             if (type == typeof(GameObject)) return new GameObject(path, false);
             if (type == typeof(AudioClip)) return new AudioClip(path, 1f);
             if (type == typeof(AnimationClip)) return new AnimationClip(path, 1f);
-            if (type == typeof(Texture2D) || type == typeof(Texture)) return new Texture2D(2, 2) { name = path };
             if (type == typeof(Sprite))
             {
                 Sprite s = Sprite.Create(new Texture2D(2, 2) { name = path }, new Rect(0, 0, 2, 2), new Vector2(0.5f, 0.5f));

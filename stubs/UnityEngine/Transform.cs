@@ -18,7 +18,6 @@ namespace UnityEngine
         public Transform parent
         {
             get { return parentTransform; }
-            set { SetParent(value); }
         }
 
         public void SetParent(Transform p, bool worldPositionStays = true)

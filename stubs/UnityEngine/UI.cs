@@ -6,7 +6,6 @@ namespace UnityEngine.UI
         float m_FillAmount = 1f;
 
         public Sprite sprite { get; set; }
-        public Color color { get; set; } = Color.white;
 
         /// <summary>Clamped to 0..1.</summary>
         public float fillAmount
