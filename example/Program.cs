@@ -24,7 +24,7 @@ namespace Example
             "                            away:TOOL, up, down, back\n" +
             "  gym GRADE STEP... [--visit N]   GRADE: easy medium hard back; STEP: perfect good miss pause play home back apppause\n" +
             "  contest SHOWS STYLE FITNESS FLOOR [FANS]\n" +
-            "  final STYLE FITNESS FLOOR [FANS] [skip]\n" +
+            "  final STYLE FITNESS FLOOR [FANS] [skip|back]\n" +
             "  replay RECORD.json [popup] [pause-at SECONDS] [return-at SECONDS]";
 
         public static int Main(string[] args)
