@@ -33,22 +33,26 @@ public static class LeanTween
 
     public static LTDescr moveLocalX(GameObject gameObject, float to, float time)
     {
-        Transform transform = gameObject.transform;
-        return Add(gameObject, new Vector3(transform.localPosition.x, 0f, 0f), new Vector3(to, 0f, 0f), time, v =>
-        {
-            Vector3 position = transform.localPosition;
-            position.x = v.x;
-            transform.localPosition = position;
-        });
+        return moveLocalAxis(gameObject, true, to, time);
     }
 
     public static LTDescr moveLocalY(GameObject gameObject, float to, float time)
     {
+        return moveLocalAxis(gameObject, false, to, time);
+    }
+
+    /// <summary>Tweens one local axis (x, else y) and leaves the others as they are.</summary>
+    private static LTDescr moveLocalAxis(GameObject gameObject, bool x, float to, float time)
+    {
         Transform transform = gameObject.transform;
-        return Add(gameObject, new Vector3(transform.localPosition.y, 0f, 0f), new Vector3(to, 0f, 0f), time, v =>
+        float from = x ? transform.localPosition.x : transform.localPosition.y;
+        return Add(gameObject, new Vector3(from, 0f, 0f), new Vector3(to, 0f, 0f), time, v =>
         {
             Vector3 position = transform.localPosition;
-            position.y = v.x;
+            if (x)
+                position.x = v.x;
+            else
+                position.y = v.x;
             transform.localPosition = position;
         });
     }
