@@ -120,7 +120,7 @@ public class FrameworkTests
                 Host.Set(go.AddComponent<TallenorGenericPopupBase>(), "m_PopupKey", key);
                 Host.Button("CloseButton", go.transform);
             });
-            open[key] = TallenorMainController.ShowPopup("Popup/" + key, IModalMaskType.Masked, TallenorAudioID.None);
+            open[key] = TallenorMainController.ShowPopup("Popup/" + key, IModalMaskType.NonMasked, TallenorAudioID.None);
         }
         host.Run(0.5f);
 

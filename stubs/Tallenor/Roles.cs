@@ -152,7 +152,8 @@ namespace ZenmeNia
                 return;
             }
             m_Time += Time.deltaTime * animator.speed;
-            if (m_Time < m_Length)
+            // A looping clip never ends.
+            if (m_Time < m_Length || m_Current.wrapMode == WrapMode.Loop)
             {
                 return;
             }

@@ -10,8 +10,7 @@ namespace TabTale
     /// <summary>Popup mask kinds; there is nothing to draw, so the mask is not used.</summary>
     public enum IModalMaskType
     {
-        NonMasked,
-        Masked
+        NonMasked
     }
 
     /// <summary>Sound effects by id; TallenorAudio plays "sound_effect/" + the id lower-cased.</summary>

@@ -58,6 +58,17 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>Runs frames for seconds of game time counted in frames, so a paused game still steps; afterFrame runs after each.</summary>
+        public static void RunSeconds(float seconds, Action afterFrame = null)
+        {
+            int frames = (int)Math.Ceiling(seconds / FrameStep);
+            for (int i = 0; i < frames; i++)
+            {
+                RunFrame();
+                afterFrame?.Invoke();
+            }
+        }
+
         public static void ApplicationPause(bool pause)
         {
             foreach (Behaviour b in Behaviours()) if (b.awoken && IsRunning(b)) Send(b, "OnApplicationPause", pause);

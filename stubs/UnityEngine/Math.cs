@@ -69,9 +69,9 @@ namespace UnityEngine
 
     public struct Color
     {
-        public float a;
+        public float r, g, b, a;
 
-        public Color(float r, float g, float b, float a) { this.a = a; }
+        public Color(float r, float g, float b, float a) { this.r = r; this.g = g; this.b = b; this.a = a; }
 
         public static Color white { get { return new Color(1, 1, 1, 1); } }
     }
