@@ -285,7 +285,7 @@ namespace Example
 
         /// <summary>
         /// One step of the player. perfect/good/miss act on the next button (waiting for it to come):
-        /// a tap on the beat, a tap as soon as it shows, no tap. Returns whether a button was dealt with.
+        /// a tap on the beat, a tap when it is half grown, no tap. Returns whether a button was dealt with.
         /// </summary>
         public static bool Step(Host host, string step)
         {
@@ -339,20 +339,17 @@ namespace Example
             Spawned s = NextButton();
             s.Handled = true;
             host.Say("step: " + step + " on button " + s.Number);
-            if (step == "good")
+            if (step == "miss")
             {
-                for (int i = 0; i < s.Halves.Length; i++)
-                    TapHalf(host, s, i, binder);
-            }
-            else if (step == "perfect")
-            {
-                host.RunUntil(() => s.Halves[0] == null || Progress(s.Halves[0]) >= 0.97f, 5f);
-                for (int i = 0; i < s.Halves.Length; i++)
-                    TapHalf(host, s, i, binder);
+                host.RunUntil(() => Manager == null || s.Gone, 5f);
             }
             else
             {
-                host.RunUntil(() => Manager == null || s.Gone, 5f);
+                // good: half grown, well before the beat; perfect: on the beat.
+                float tapAt = step == "good" ? 0.5f : 0.97f;
+                host.RunUntil(() => s.Halves[0] == null || Progress(s.Halves[0]) >= tapAt, 5f);
+                for (int i = 0; i < s.Halves.Length; i++)
+                    TapHalf(host, s, i, binder);
             }
             return true;
         }

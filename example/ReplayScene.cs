@@ -150,11 +150,11 @@ namespace Example
             return GameObject.Find("RecordManage").GetComponent<GameRecordManage>();
         }
 
-        /// <summary>The record file: as given, else beside the program; null when neither exists.</summary>
+        /// <summary>The record file: as given, else by its name in records/ beside the program; null when neither exists.</summary>
         public static string ReadRecord(string path)
         {
             if (!File.Exists(path) && !Path.IsPathRooted(path))
-                path = Path.Combine(AppContext.BaseDirectory, path);
+                path = Path.Combine(AppContext.BaseDirectory, "records", Path.GetFileName(path));
             return File.Exists(path) ? File.ReadAllText(path) : null;
         }
 
@@ -250,7 +250,16 @@ namespace Example
                 host.Say("record not found: " + args[0]);
                 return 1;
             }
-            GameRecordManage m = Open(host, json, Path.GetFileNameWithoutExtension(args[0]), popup);
+            GameRecordManage m;
+            try
+            {
+                m = Open(host, json, Path.GetFileNameWithoutExtension(args[0]), popup);
+            }
+            catch (JsonException e)
+            {
+                host.Say("record is not valid: " + e.Message);
+                return 1;
+            }
             return Play(host, m, popup, pauseAt, returnAt, 600f) ? 0 : 1;
         }
 
