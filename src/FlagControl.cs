@@ -15,5 +15,10 @@ public class FlagControl : MonoBehaviour {
 
 	}
 
+	void OnDestroy () {
+		// The copy that .material made belongs to this flag alone, so it goes with it.
+		Destroy(flagMaterial);
+	}
+
 	
 }

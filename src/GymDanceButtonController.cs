@@ -65,6 +65,7 @@ public class GymDanceButtonController : GameView
         // Counters are reset here because the same GymData instance may already hold values from
         // an earlier round.
         gymData.gameState = GYMGameState.None;
+        gymData.goldScore = 0;
         gymData.CombooNum = 0;
         gymData.ScoreNum = 0;
         gymData.PerfectNum = 0;

@@ -57,11 +57,11 @@ public class GymGoldFlyView : GameView
     }
 
     /// <summary>
-    /// After 0.3 s the value is sent to the score bar and the coin is removed.
+    /// Once the coin arrives (0.4 s) the value is sent to the score bar and the coin is removed.
     /// </summary>
     IEnumerator DestoryStar(GameObject star, int value) {
 
-		yield return new WaitForSeconds(0.3f);
+		yield return new WaitForSeconds(0.4f);
 
 		TallenorAudio.PlaySound(TallenorAudioID.Button_Click_07, false);
 

@@ -143,6 +143,17 @@ public class GymTests : System.IDisposable
     }
 
     [Fact]
+    public void GoldLeftOnTheDataByAnEarlierRoundIsClearedWhenTheSceneStarts()
+    {
+        host = new Host(output, 1);
+        host.Enter(GymScene.Name);
+        strange.extensions.context.impl.Context.firstContext.injectionBinder.GetInstance<GymData>().goldScore = 100;
+        host.Frame();
+        GymScene.ChooseGrade(host, "easy");
+        Assert.True(host.RunUntil(() => GameObject.Find("CombooButPanel").transform.childCount > 0, 3f));
+    }
+
+    [Fact]
     public void PauseWorksOnlyWhileTheRoundRuns()
     {
         host = new Host(output, 1);

@@ -125,6 +125,27 @@ public class ReplayTests
         }
     }
 
+    [Fact]
+    public void ALowDeviceShowsARecordWithCrewsWithoutThem()
+    {
+        TextWriter console = Console.Out;
+        TabTale.CCTool.lowDevice = true;
+        try
+        {
+            (Host host, StringWriter w, GameRecordManage m) = Open(ReplayScene.ReadRecord("records/contest.json"));
+            Console.SetOut(w);
+            Assert.True(ReplayScene.Play(host, m, false, -1, -1, 200));
+            Assert.DoesNotContain("Exception", w.ToString());
+            Assert.Contains("Player, opponent", Values(w, "roles"));
+            Assert.Equal(8, Values(w, "Player").Count(v => v.StartsWith("Play ") && !v.Contains("dance_02")));
+        }
+        finally
+        {
+            TabTale.CCTool.lowDevice = false;
+            Console.SetOut(console);
+        }
+    }
+
     /// <summary>Runs the solo record with this effect timeline, noting the frame of the player's turn at which each effect object appears.</summary>
     static (GameRecordManage, List<(int, string)>) Effects(string timeline)
     {

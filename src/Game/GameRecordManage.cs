@@ -487,7 +487,7 @@ namespace Game
 
             if (recordVideoData.m_BattlerCrewIndex != -1)
             {
-                for (int i = 0; i < 2; i++)
+                for (int i = 0; i < m_OpponentEnitities.Length; i++)
                 {
                     m_OpponentEnitities[i].transform.localPosition = contestData.m_BattlerTeamStartPos[i];
                     m_OpponentEnitities[i].transform.localEulerAngles = new Vector3(0, 65, 0);
@@ -948,7 +948,7 @@ namespace Game
             m_DanceVSControl.ShowVSSecondStep(recordVideoData.m_BattlerName, recordVideoData.m_BattlerRankIndex);
 
             // Battler crew members appear one by one, 0.2 seconds apart, then the lead.
-            for (int i = 0; i < 2; i++)
+            for (int i = 0; i < m_OpponentEnitities.Length; i++)
             {
                 if (recordVideoData.m_BattlerCrewIndex != -1)
                 {
@@ -993,7 +993,7 @@ namespace Game
             ShowPlayerName(false);
             if (recordVideoData.m_BattlerCrewIndex != -1)
             {
-                for (int i = 0; i < 2; i++)
+                for (int i = 0; i < m_OpponentEnitities.Length; i++)
                 {
                     m_OpponentEnitities[i].gameObject.SetActive(true);
                     m_OpponentEnitities[i].Animation.Play(GetRandomProvocationAnim());
@@ -1027,7 +1027,7 @@ namespace Game
 
             if (recordVideoData.m_BattlerCrewIndex != -1)
             {
-                for (int i = 0; i < 2; i++)
+                for (int i = 0; i < m_OpponentEnitities.Length; i++)
                 {
                     m_OpponentEnitities[i].Animation.Play(contestData.ContestStandBy);
                 }
@@ -1042,7 +1042,7 @@ namespace Game
             {
                 if (recordVideoData.m_BattlerCrewIndex != -1)
                 {
-                    for (int j = 0; j < 2; j++)
+                    for (int j = 0; j < m_OpponentEnitities.Length; j++)
                     {
                         m_OpponentEnitities[j].transform.localPosition = contestData.m_BattlerTeamWaitPos[j];
                         m_OpponentEnitities[j].transform.localEulerAngles = new Vector3(0, 65, 0);
@@ -1060,7 +1060,7 @@ namespace Game
 
                 if (recordVideoData.m_PlayerCrewIndex != -1)
                 {
-                    for (int j = 0; j < 2; j++)
+                    for (int j = 0; j < m_TeamRoleEnitities.Length; j++)
                     {
                         m_TeamRoleEnitities[j].transform.localPosition = contestData.m_PlayDancePos[j];
                         m_TeamRoleEnitities[j].transform.localEulerAngles = Vector3.zero;
@@ -1136,7 +1136,7 @@ namespace Game
 
                 if (recordVideoData.m_BattlerCrewIndex != -1)
                 {
-                    for (int j = 0; j < 2; j++)
+                    for (int j = 0; j < m_OpponentEnitities.Length; j++)
                     {
                         m_OpponentEnitities[j].Animation.Play(GetRandomProvocationAnim());
                         m_OpponentEnitities[j].Animation.SetAutoSwithEnable(false);
@@ -1166,7 +1166,7 @@ namespace Game
                 // degrees.
                 if (recordVideoData.m_BattlerCrewIndex != -1)
                 {
-                    for (int j = 0; j < 2; j++)
+                    for (int j = 0; j < m_OpponentEnitities.Length; j++)
                     {
                         m_OpponentEnitities[j].transform.localPosition = contestData.m_PlayDancePos[j];
                         m_OpponentEnitities[j].transform.localEulerAngles = Vector3.zero;
@@ -1403,7 +1403,7 @@ namespace Game
             if (roleType == RoleType.Player)
             {
                 ChangeAndPlayAnim(recordRole.Animation.animator, data.m_AnimName);
-                if (recordVideoData.m_PlayerCrewIndex != -1)
+                if (recordVideoData.m_PlayerCrewIndex != -1 && m_TeamRoleEnitities.Length == 2)
                 {
                     ChangeAndPlayAnim(m_TeamRoleEnitities[0].Animation.animator, data.m_AnimName);
                     ChangeAndPlayAnim(m_TeamRoleEnitities[1].Animation.animator, data.m_AnimName);
@@ -1413,7 +1413,7 @@ namespace Game
             {
                 if (recordVideoData.m_BattlerCrewIndex != -1)
                 {
-                    for (int i = 0; i < 2; i++)
+                    for (int i = 0; i < m_OpponentEnitities.Length; i++)
                     {
                         ChangeAndPlayAnim(m_OpponentEnitities[i].Animation.animator, data.m_AnimName);
                     }

@@ -54,10 +54,12 @@ namespace TabTale
 
     public static class CCTool
     {
-        /// <summary>Always false: this host counts as a full device.</summary>
+        /// <summary>This host counts as a full device unless a test sets lowDevice.</summary>
+        public static bool lowDevice;
+
         public static bool IsLowDevice()
         {
-            return false;
+            return lowDevice;
         }
     }
 }
