@@ -138,7 +138,7 @@ public class GymDanceButtonController : GameView
         while (gymData.goldScore < 100)
         {
             if (gymData.gameState == GYMGameState.Start && gymData.isCanCreateGymBtn) {
-                ButtonType bt = RandomButton(gymData.gymCrtGrade);
+                RandomButton(gymData.gymCrtGrade);
 
                 yield return new WaitForSeconds(gymData.delayTime);
             }
@@ -186,8 +186,8 @@ public class GymDanceButtonController : GameView
                 // The buttons animate from the score text's world position.
                 GameObject one = TallenorLoad.Instantiate(Resources.Load("Catwalk_Button_One") as GameObject, CombooButPanel.transform, TallenorLoad.TransStayOption.Non);
                 DanceSceneButton danceSceneButton = one.GetComponent<DanceSceneButton>();
-                Vector3 startScale = ScoreNumText.transform.position;
-                danceSceneButton.SetButtonPosition(gymData.getDanceOneButtonData(), true, startScale);
+                Vector3 startPos = ScoreNumText.transform.position;
+                danceSceneButton.SetButtonPosition(gymData.getDanceOneButtonData(), true, startPos);
                 danceSceneButton.SetAnimSpeed(speed);
                 break;
 
@@ -197,8 +197,8 @@ public class GymDanceButtonController : GameView
 
 				GameObject two = TallenorLoad.Instantiate(Resources.Load("Catwalk_Button_Double") as GameObject, CombooButPanel.transform, TallenorLoad.TransStayOption.Non);
                 DanceSceneDoubleButton danceSceneDoubleButton = two.GetComponent<DanceSceneDoubleButton>();
-                Vector3 startScale2 = ScoreNumText.transform.position;
-                danceSceneDoubleButton.setButtonPosition(gymData.getDanceTwoButtonData(), true, startScale2);
+                Vector3 startPos2 = ScoreNumText.transform.position;
+                danceSceneDoubleButton.setButtonPosition(gymData.getDanceTwoButtonData(), true, startPos2);
 				danceSceneDoubleButton.SetAnimSpeed(speed);
                 break;
         }
@@ -234,28 +234,28 @@ public class GymDanceButtonController : GameView
 
         // Integer Random.Range excludes its upper bound, so Easy always adds 3, Normal adds 2 or
         // 3, and Hard adds 1 or 2.
-        int xxx = gymData.gymCrtGrade == GYMGrade.Easy ? UnityEngine.Random.Range(3, 4) :
+        int goldGain = gymData.gymCrtGrade == GYMGrade.Easy ? UnityEngine.Random.Range(3, 4) :
                                             (gymData.gymCrtGrade == GYMGrade.Normal ? UnityEngine.Random.Range(2, 4) : UnityEngine.Random.Range(1, 3));
 
         // Each stage change fires only on the click that crosses its threshold. For example, 31 +
         // 3 = 34 crosses 33 once, and later clicks start nothing.
-        if (gymData.goldScore < 33 && ( gymData.goldScore + xxx >= 33 ))
+        if (gymData.goldScore < 33 && ( gymData.goldScore + goldGain >= 33 ))
         {			
-			StartCoroutine(StartBanlance());
+			StartCoroutine(StartBalance());
         }
 
-        if (gymData.goldScore < 66 && (gymData.goldScore + xxx >= 66))
+        if (gymData.goldScore < 66 && (gymData.goldScore + goldGain >= 66))
         {
 			StartCoroutine(StartRotate());
         }
 
-        if (gymData.goldScore < 100 && (gymData.goldScore + xxx >= 100))
+        if (gymData.goldScore < 100 && (gymData.goldScore + goldGain >= 100))
         {
 			StartCoroutine(StopGame());
         }
         // goldScore is raised only after the threshold checks, because they compare the old value.
-        gymData.goldScore += xxx;
-        gymData.gymGenerateStarSignal.Dispatch(xxx, pos);
+        gymData.goldScore += goldGain;
+        gymData.gymGenerateStarSignal.Dispatch(goldGain, pos);
     }
 
 	Coroutine combooAnim;
@@ -312,12 +312,12 @@ public class GymDanceButtonController : GameView
 
         yield return new WaitForEndOfFrame();
 
-        int scoreFormNum = int.Parse(ScoreNumText.text);
+        int scoreFromNum = int.Parse(ScoreNumText.text);
 
         LeanTween.value(ScoreNumText.gameObject, (float num) =>
         {
             ScoreNumText.text = ((int)num).ToString();
-        }, scoreFormNum, gymData.ScoreNum, 0.3f);
+        }, scoreFromNum, gymData.ScoreNum, 0.3f);
     }
     
     private void InitCombooAndScore() {
@@ -360,7 +360,7 @@ public class GymDanceButtonController : GameView
         gymData.gymStopGameSignal.Dispatch();
 
 		// Easy uses the plain stage components, while Normal and Hard use the Middle ones. The
-		// same split applies in StartRotate and StartBanlance.
+		// same split applies in StartRotate and StartBalance.
 		if (gymData.gymCrtGrade == GYMGrade.Easy)
 		{
 			rotateGame.TerminateGame();
@@ -448,7 +448,7 @@ public class GymDanceButtonController : GameView
 	/// <summary>
 	/// Ends the jump stage and switches to balance after 1.5 s.
 	/// </summary>
-	IEnumerator StartBanlance()
+	IEnumerator StartBalance()
 	{
 
 		jumpGame.TerminateGame();
