@@ -31,7 +31,7 @@ public class FinalScorePopup : TallenorGenericPopupBase {
 	private float average = 0;
 	
 	private bool haveShowFinalScore = false;
-	private bool haveShowPefectEffect = false;
+	private bool haveShowPerfectEffect = false;
 	private Coroutine popupAnim;
 	private bool havePerfectScore = false;
 	protected override void Start ()
@@ -40,7 +40,7 @@ public class FinalScorePopup : TallenorGenericPopupBase {
 		totalScoreText.text = string.Empty;
 		closeButton.transform.localScale = Vector3.zero;
 		GetFansNum = globalData.CurTimeGetFansNum;
-		average = (float)globalData.TotalScore () / (float)30;
+		average = (float)globalData.TotalScore () / 30;
 		// This must run here, before PopupAnim or ShowFinalScore read randomNpcScore.
 		CalculateScore ();
 		if (GetFansNum == 0) {
@@ -84,9 +84,9 @@ public class FinalScorePopup : TallenorGenericPopupBase {
 		foreach (ShowNpcMedal medal in medalImages) {
 			medal.ShowMedal (randomNpcScore [i]);
 			yield return new WaitForSeconds (0.3f);
-			// Only the forced 10s reach 10 here. judjeScore tops out at 9.9, which floors to 9.
-			if (!haveShowPefectEffect && Mathf.FloorToInt (randomNpcScore [i]) >= 10) {
-				haveShowPefectEffect = true;
+			// Only the forced 10s reach 10 here. judgeScore tops out at 9.9, which floors to 9.
+			if (!haveShowPerfectEffect && Mathf.FloorToInt (randomNpcScore [i]) >= 10) {
+				haveShowPerfectEffect = true;
 				fireWork.Play ();
 				TallenorAudio.PlaySound ("sound_effect/contest_08_applauded", false);
 			}
@@ -177,8 +177,8 @@ public class FinalScorePopup : TallenorGenericPopupBase {
 		
 		
 		// Fireworks play at most once, whether they come from the animation or from a skip.
-		if (!haveShowPefectEffect && havePerfectScore) {
-			haveShowPefectEffect = true;
+		if (!haveShowPerfectEffect && havePerfectScore) {
+			haveShowPerfectEffect = true;
 			fireWork.Play ();
 			TallenorAudio.PlaySound ("sound_effect/contest_08_applauded", false);
 		}
@@ -194,19 +194,19 @@ public class FinalScorePopup : TallenorGenericPopupBase {
 
 		randomNpcScore = new List<float> ();
 		int sum = globalData.TotalScore ();
-		int[] randomSeed;
+		int[] bandThresholds;
 		if (sum < 150) {
-			randomSeed = new int[]{ 0, 0, 2, 6, 10 };
+			bandThresholds = new int[]{ 0, 0, 2, 6, 10 };
 		} else if (sum < 175) {
-			randomSeed = new int[]{ 0, 1, 4, 8, 10 };
+			bandThresholds = new int[]{ 0, 1, 4, 8, 10 };
 		} else if (sum < 200) {
-			randomSeed = new int[]{ 0, 3, 8, 10, 0 };
+			bandThresholds = new int[]{ 0, 3, 8, 10, 0 };
 		} else if (sum < 225) {
 			// Range(1, 11) yields 1 to 10, so this is a 30% chance.
 			if (UnityEngine.Random.Range (1, 11) > 7) {
 				randomNpcScore.Add (10);
 			} 
-			randomSeed = new int[]{ 2, 6, 10, 0, 0 };
+			bandThresholds = new int[]{ 2, 6, 10, 0, 0 };
 		} else if (sum < 250) {
 			int rand = UnityEngine.Random.Range (1, 11); 
 			if (rand <= 2) {
@@ -217,7 +217,7 @@ public class FinalScorePopup : TallenorGenericPopupBase {
 				randomNpcScore.Add (10);
 				randomNpcScore.Add (10);	
 			}
-			randomSeed = new int[]{ 4, 9, 10, 0, 0 };
+			bandThresholds = new int[]{ 4, 9, 10, 0, 0 };
 		} else if (sum < 275) {
 			int rand = UnityEngine.Random.Range (1, 11); 
 			if (rand <= 1) {
@@ -232,7 +232,7 @@ public class FinalScorePopup : TallenorGenericPopupBase {
 				randomNpcScore.Add (10);
 				randomNpcScore.Add (10);	
 			}
-			randomSeed = new int[]{ 7, 10, 0, 0, 0 };
+			bandThresholds = new int[]{ 7, 10, 0, 0, 0 };
 			
 		} else {
 			int rand = UnityEngine.Random.Range (1, 11); 
@@ -249,34 +249,34 @@ public class FinalScorePopup : TallenorGenericPopupBase {
 				randomNpcScore.Add (10);
 				randomNpcScore.Add (10);	
 			}
-			randomSeed = new int[]{ 10, 0, 0, 0, 0 };
+			bandThresholds = new int[]{ 10, 0, 0, 0, 0 };
 		}
 		
 		if (randomNpcScore.Count > 0) {
-			// judjeScore never returns 10, so only the forced 10s set this.
+			// judgeScore never returns 10, so only the forced 10s set this.
 			havePerfectScore = true;					
 		}
 		
 		// This fills up to three. The int Range picks an index from 0 to Count - 1, so a new score
 		// is never placed after all existing ones.
 		for (int i = randomNpcScore.Count; i < 3; i++) {
-			randomNpcScore.Insert (UnityEngine.Random.Range (0, randomNpcScore.Count), judjeScore (randomSeed));				
+			randomNpcScore.Insert (UnityEngine.Random.Range (0, randomNpcScore.Count), judgeScore (bandThresholds));				
 		} 
 		
 	}
 	
 	/// <summary>
-	/// Each seed entry is a cumulative threshold out of 10, and the first entry that is at least
+	/// Each entry is a cumulative threshold out of 10, and the first entry that is at least
 	/// rand picks the band. For {0,1,4,8,10}: rand 1 gives band 1, 2–4 band 2, 5–8 band 3, 9–10
 	/// band 4. A leading 0 means band 0 is never picked.
 	/// </summary>
-	private float judjeScore (int[] randomSeed)
+	private float judgeScore (int[] bandThresholds)
 	{
 		int rand = UnityEngine.Random.Range (1, 11); 
 			
 		int score = 0; 
-		for (int i=0; i<randomSeed.Length; i++) {
-			if (rand <= randomSeed [i]) {
+		for (int i=0; i<bandThresholds.Length; i++) {
+			if (rand <= bandThresholds [i]) {
 				score = i; 
 				break; 
 			}
