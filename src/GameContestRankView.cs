@@ -83,7 +83,7 @@ public class GameContestRankView : GameView
 	/// <summary>
 	/// This is used as the panel's local Y target.
 	/// </summary>
-	int panelTargetX = 25;
+	int panelTargetY = 25;
 	// Use this for initialization
 	protected override void Start ()
 	{
@@ -114,8 +114,7 @@ public class GameContestRankView : GameView
 		int playerFans = 0;
 		int battlerFans = 0;
 		
-		float UnitFans = 0;
-		float HightScore = 0;
+		float meterTopFans = 0;
 		
 		
 		// This must run first, since all three ContestScores keys are read below.
@@ -139,7 +138,7 @@ public class GameContestRankView : GameView
 			battlerScore = gameGlobalData.BattlerFTUEScore [recordStateModel.ShowCompleteTimes - 1];
 			// The rival total above needs ShowCompleteTimes of at least 1. Rival fans follow the
 			// player's fans per point: score 150 with 300 fans, rival 120, gives 240.
-			battlerFans = (int)((float)playerFans / (float)playerScore * battlerScore);
+			battlerFans = (int)((float)playerFans / playerScore * battlerScore);
 			
 			// Thirds with the remainder on the last: 200 gives 66, 66, 68.
 			battlerScores [0] = battlerScore / 3;
@@ -155,7 +154,7 @@ public class GameContestRankView : GameView
 			battlerRealScores [1] = (int)(battlerScores [1] / battlerScore * battlerFans);
 			battlerRealScores [2] = battlerFans - battlerRealScores [0] - battlerRealScores [1];
 			// The meter top sits at 1.5 times the player's fans.
-			HightScore = (int)(playerFans * 1.5f);
+			meterTopFans = (int)(playerFans * 1.5f);
 			
 			
 		}
@@ -163,7 +162,7 @@ public class GameContestRankView : GameView
 		{
 			
 			battlerScore = (playerScore + UnityEngine.Random.Range (gameGlobalData.MinBattlerScore, gameGlobalData.MaxBattlerScore)) / 2;
-			battlerFans = (int)((float)playerFans / (float)playerScore * battlerScore);
+			battlerFans = (int)((float)playerFans / playerScore * battlerScore);
 			
 			battlerScores [0] = battlerScore / 3;
 			battlerScores [1] = battlerScore / 3;
@@ -187,7 +186,7 @@ public class GameContestRankView : GameView
 				battlerRealScores [i] = battlerFans / 3;
 			}
 			
-			HightScore = (gameGlobalData.BaseFansGain + gameGlobalData.ShowFactor * recordStateModel.ShowCompleteTimes) * 1.1f;
+			meterTopFans = (gameGlobalData.BaseFansGain + gameGlobalData.ShowFactor * recordStateModel.ShowCompleteTimes) * 1.1f;
 			
 			// The third category takes whatever remains of playerFans.
 			playerRealScores [2] = playerFans - playerRealScores [0] - playerRealScores [1];
@@ -198,7 +197,7 @@ public class GameContestRankView : GameView
 		m_ResultUIParent.gameObject.SetActive (true);
 		TallenorAudio.PlaySound ("sound_effect/score_sequence", false);
 		yield return new WaitForSeconds (0.4f);
-		LeanTween.moveLocalY (m_ResultUIParent, panelTargetX, 1).setEase (LeanTweenType.easeOutBack);
+		LeanTween.moveLocalY (m_ResultUIParent, panelTargetY, 1).setEase (LeanTweenType.easeOutBack);
 		
 		yield return new WaitForSeconds (1);
 		
@@ -244,9 +243,9 @@ public class GameContestRankView : GameView
 			
 			LeanTween.value (gameObject, curPlayerFans, curPlayerFans + playerRealScores [i], 0.5f).setOnUpdate ((float percent) => {
 
-				// Maps fans onto -348..0, with 0 at -348. With HightScore 450, 225 fans gives
+				// Maps fans onto -348..0, with 0 at -348. With meterTopFans 450, 225 fans gives
 				// -174.
-				height = -348 + percent / HightScore * 348;
+				height = -348 + percent / meterTopFans * 348;
 				m_PlayerScoreProcessParent.SetLocal_Y (height);
 				int value = (int)percent;
 				m_PlayerScore.text = value.ToString ();
@@ -255,7 +254,7 @@ public class GameContestRankView : GameView
 			});
 			
 			LeanTween.value (gameObject, curBattlerFans, curBattlerFans + battlerRealScores [i], 0.5f).setOnUpdate ((float percent) => {
-				height = -348 + percent / HightScore * 348;
+				height = -348 + percent / meterTopFans * 348;
 				
 				m_BattlerScoreProcessParent.SetLocal_Y (height);
 				int value = (int)percent;
