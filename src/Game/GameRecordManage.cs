@@ -47,8 +47,8 @@ namespace Game
         [SerializeField] GameFollowName m_BattlerName;
         TallenorRoleEntity recordRole;
         TallenorRoleEntity battleRole;
-        TallenorRoleEntity[] m_TeamRoleEnitities;
-        TallenorRoleEntity[] m_OpponentEnitities;
+        TallenorRoleEntity[] m_TeamRoleEntities;
+        TallenorRoleEntity[] m_OpponentEntities;
         bool m_IsPause;
         List<GameSkillsData> m_CurPlayerSkills;
         bool m_IsPopup;
@@ -253,15 +253,15 @@ namespace Game
             {
                 if (!CCTool.IsLowDevice())
                 {
-                    m_TeamRoleEnitities = new TallenorRoleEntity[2];
+                    m_TeamRoleEntities = new TallenorRoleEntity[2];
                     temp = CreateTempCrews(recordVideoData.m_PlayerCrewIndex, "teammate");
                     for (int i = 0; i < 2; i++)
                     {
-                        m_TeamRoleEnitities[i] = temp[i];
-                        m_TeamRoleEnitities[i].gameObject.SetActive(false);
-                        m_TeamRoleEnitities[i].Animation.SetAnimatorController("contest_animator");
-                        m_TeamRoleEnitities[i].Animation.SetAnimationData(new ContestPoseAnimData());
-                        m_TeamRoleEnitities[i].Animation.SetAutoSwithEnable(false);
+                        m_TeamRoleEntities[i] = temp[i];
+                        m_TeamRoleEntities[i].gameObject.SetActive(false);
+                        m_TeamRoleEntities[i].Animation.SetAnimatorController("contest_animator");
+                        m_TeamRoleEntities[i].Animation.SetAnimationData(new ContestPoseAnimData());
+                        m_TeamRoleEntities[i].Animation.SetAutoSwithEnable(false);
                         yield return new WaitForEndOfFrame();
                     }
                 }
@@ -269,27 +269,27 @@ namespace Game
                 {
                     if (m_IsMap)
                     {
-                        m_TeamRoleEnitities = new TallenorRoleEntity[2];
+                        m_TeamRoleEntities = new TallenorRoleEntity[2];
                         temp = CreateTempCrews(recordVideoData.m_PlayerCrewIndex, "teammate");
                         for (int i = 0; i < 2; i++)
                         {
-                            m_TeamRoleEnitities[i] = temp[i];
-                            m_TeamRoleEnitities[i].gameObject.SetActive(false);
-                            m_TeamRoleEnitities[i].Animation.SetAnimatorController("contest_animator");
-                            m_TeamRoleEnitities[i].Animation.SetAnimationData(new ContestPoseAnimData());
-                            m_TeamRoleEnitities[i].Animation.SetAutoSwithEnable(false);
+                            m_TeamRoleEntities[i] = temp[i];
+                            m_TeamRoleEntities[i].gameObject.SetActive(false);
+                            m_TeamRoleEntities[i].Animation.SetAnimatorController("contest_animator");
+                            m_TeamRoleEntities[i].Animation.SetAnimationData(new ContestPoseAnimData());
+                            m_TeamRoleEntities[i].Animation.SetAutoSwithEnable(false);
                             yield return new WaitForEndOfFrame();
                         }
                     }
                     else
                     {
-                        m_TeamRoleEnitities = new TallenorRoleEntity[] { };
+                        m_TeamRoleEntities = new TallenorRoleEntity[] { };
                     }
                 }
             }
             else
             {
-                m_TeamRoleEnitities = new TallenorRoleEntity[] { };
+                m_TeamRoleEntities = new TallenorRoleEntity[] { };
             }
 
             roleName = "opponent";
@@ -308,15 +308,15 @@ namespace Game
             {
                 if (!CCTool.IsLowDevice())
                 {
-                    m_OpponentEnitities = new TallenorRoleEntity[2];
+                    m_OpponentEntities = new TallenorRoleEntity[2];
                     temp = CreateTempCrews(recordVideoData.m_BattlerCrewIndex, "opponent");
                     for (int i = 0; i < 2; i++)
                     {
-                        m_OpponentEnitities[i] = temp[i];
-                        m_OpponentEnitities[i].gameObject.SetActive(false);
-                        m_OpponentEnitities[i].Animation.SetAnimatorController("contest_animator");
-                        m_OpponentEnitities[i].Animation.SetAnimationData(new ContestPoseAnimData());
-                        m_OpponentEnitities[i].Animation.SetAutoSwithEnable(false);
+                        m_OpponentEntities[i] = temp[i];
+                        m_OpponentEntities[i].gameObject.SetActive(false);
+                        m_OpponentEntities[i].Animation.SetAnimatorController("contest_animator");
+                        m_OpponentEntities[i].Animation.SetAnimationData(new ContestPoseAnimData());
+                        m_OpponentEntities[i].Animation.SetAutoSwithEnable(false);
                         yield return new WaitForEndOfFrame();
                     }
                 }
@@ -324,21 +324,21 @@ namespace Game
                 {
                     if (m_IsMap)
                     {
-                        m_OpponentEnitities = new TallenorRoleEntity[2];
+                        m_OpponentEntities = new TallenorRoleEntity[2];
                         temp = CreateTempCrews(recordVideoData.m_BattlerCrewIndex, "opponent");
                         for (int i = 0; i < 2; i++)
                         {
-                            m_OpponentEnitities[i] = temp[i];
-                            m_OpponentEnitities[i].gameObject.SetActive(false);
-                            m_OpponentEnitities[i].Animation.SetAnimatorController("contest_animator");
-                            m_OpponentEnitities[i].Animation.SetAnimationData(new ContestPoseAnimData());
-                            m_OpponentEnitities[i].Animation.SetAutoSwithEnable(false);
+                            m_OpponentEntities[i] = temp[i];
+                            m_OpponentEntities[i].gameObject.SetActive(false);
+                            m_OpponentEntities[i].Animation.SetAnimatorController("contest_animator");
+                            m_OpponentEntities[i].Animation.SetAnimationData(new ContestPoseAnimData());
+                            m_OpponentEntities[i].Animation.SetAutoSwithEnable(false);
                             yield return new WaitForEndOfFrame();
                         }
                     }
                     else
                     {
-                        m_OpponentEnitities = new TallenorRoleEntity[] { };
+                        m_OpponentEntities = new TallenorRoleEntity[] { };
                     }
                 }
 
@@ -346,7 +346,7 @@ namespace Game
             }
             else
             {
-                m_OpponentEnitities = new TallenorRoleEntity[] { };
+                m_OpponentEntities = new TallenorRoleEntity[] { };
             }
 
             yield return new WaitForEndOfFrame();
@@ -427,13 +427,13 @@ namespace Game
         /// </summary>
         void InitPlayerForPopupPos()
         {
-            for (int i = 0; i < m_OpponentEnitities.Length; i++)
+            for (int i = 0; i < m_OpponentEntities.Length; i++)
             {
-                m_OpponentEnitities[i].gameObject.SetActive(true);
-                m_OpponentEnitities[i].transform.localPosition = contestData.m_BattlerTeamWaitPos[i];
-                m_OpponentEnitities[i].transform.localEulerAngles = new Vector3(0, 65, 0);
-                m_OpponentEnitities[i].Animation.SetAutoSwithEnable(true);
-                m_OpponentEnitities[i].Animation.Play(GetRandomStandbyAnim());
+                m_OpponentEntities[i].gameObject.SetActive(true);
+                m_OpponentEntities[i].transform.localPosition = contestData.m_BattlerTeamWaitPos[i];
+                m_OpponentEntities[i].transform.localEulerAngles = new Vector3(0, 65, 0);
+                m_OpponentEntities[i].Animation.SetAutoSwithEnable(true);
+                m_OpponentEntities[i].Animation.Play(GetRandomStandbyAnim());
 
             }
             battleRole.gameObject.SetActive(true);
@@ -444,13 +444,13 @@ namespace Game
 
             if (recordVideoData.m_PlayerCrewIndex != -1)
             {
-                for (int i = 0; i < m_TeamRoleEnitities.Length; i++)
+                for (int i = 0; i < m_TeamRoleEntities.Length; i++)
                 {
-                    m_TeamRoleEnitities[i].transform.localPosition = contestData.m_PlayDancePos[i];
-                    m_TeamRoleEnitities[i].transform.localEulerAngles = Vector3.zero;
-                    m_TeamRoleEnitities[i].gameObject.SetActive(true);
-                    m_TeamRoleEnitities[i].Animation.Play(contestData.ContestStandBy);
-                    m_TeamRoleEnitities[i].Animation.SetAutoSwithEnable(false);
+                    m_TeamRoleEntities[i].transform.localPosition = contestData.m_PlayDancePos[i];
+                    m_TeamRoleEntities[i].transform.localEulerAngles = Vector3.zero;
+                    m_TeamRoleEntities[i].gameObject.SetActive(true);
+                    m_TeamRoleEntities[i].Animation.Play(contestData.ContestStandBy);
+                    m_TeamRoleEntities[i].Animation.SetAutoSwithEnable(false);
 
                 }
             }
@@ -471,12 +471,12 @@ namespace Game
         {
             if (recordVideoData.m_PlayerCrewIndex != -1)
             {
-                for (int i = 0; i < m_TeamRoleEnitities.Length; i++)
+                for (int i = 0; i < m_TeamRoleEntities.Length; i++)
                 {
-                    m_TeamRoleEnitities[i].gameObject.SetActive(true);
-                    m_TeamRoleEnitities[i].transform.localPosition = contestData.m_PlayerTeamStartPos[i];
-                    m_TeamRoleEnitities[i].transform.localEulerAngles = new Vector3(0, -65, 0);
-                    m_TeamRoleEnitities[i].Animation.Play(contestData.ContestStandBy);
+                    m_TeamRoleEntities[i].gameObject.SetActive(true);
+                    m_TeamRoleEntities[i].transform.localPosition = contestData.m_PlayerTeamStartPos[i];
+                    m_TeamRoleEntities[i].transform.localEulerAngles = new Vector3(0, -65, 0);
+                    m_TeamRoleEntities[i].Animation.Play(contestData.ContestStandBy);
 
                 }
             }
@@ -487,10 +487,10 @@ namespace Game
 
             if (recordVideoData.m_BattlerCrewIndex != -1)
             {
-                for (int i = 0; i < m_OpponentEnitities.Length; i++)
+                for (int i = 0; i < m_OpponentEntities.Length; i++)
                 {
-                    m_OpponentEnitities[i].transform.localPosition = contestData.m_BattlerTeamStartPos[i];
-                    m_OpponentEnitities[i].transform.localEulerAngles = new Vector3(0, 65, 0);
+                    m_OpponentEntities[i].transform.localPosition = contestData.m_BattlerTeamStartPos[i];
+                    m_OpponentEntities[i].transform.localEulerAngles = new Vector3(0, 65, 0);
                 }
             }
 
@@ -556,23 +556,23 @@ namespace Game
                 battleRole = null;
             }
 
-            if (m_TeamRoleEnitities != null && m_TeamRoleEnitities.Length != 0)
+            if (m_TeamRoleEntities != null && m_TeamRoleEntities.Length != 0)
             {
-                for (int i = 0; i < m_TeamRoleEnitities.Length; i++)
+                for (int i = 0; i < m_TeamRoleEntities.Length; i++)
                 {
-                    GameObject.Destroy(m_TeamRoleEnitities[i].gameObject);
+                    GameObject.Destroy(m_TeamRoleEntities[i].gameObject);
                 }
-                m_TeamRoleEnitities = null;
+                m_TeamRoleEntities = null;
 
             }
 
-            if (m_OpponentEnitities != null && m_OpponentEnitities.Length != 0)
+            if (m_OpponentEntities != null && m_OpponentEntities.Length != 0)
             {
-                for (int i = 0; i < m_OpponentEnitities.Length; i++)
+                for (int i = 0; i < m_OpponentEntities.Length; i++)
                 {
-                    GameObject.Destroy(m_OpponentEnitities[i].gameObject);
+                    GameObject.Destroy(m_OpponentEntities[i].gameObject);
                 }
-                m_OpponentEnitities = null;
+                m_OpponentEntities = null;
             }
         }
 
@@ -798,20 +798,20 @@ namespace Game
             // holds the current pose. ShowRecordAnim calls StopPlayback to undo this before the
             // next preview.
             recordRole.Animation.animator.StartPlayback();
-            if (m_TeamRoleEnitities.Length == 2)
+            if (m_TeamRoleEntities.Length == 2)
             {
                 for (int i = 0; i < 2; i++)
                 {
-                    m_TeamRoleEnitities[i].Animation.animator.StartPlayback();
+                    m_TeamRoleEntities[i].Animation.animator.StartPlayback();
                 }
             }
 
             battleRole.Animation.animator.StartPlayback();
-            if (m_OpponentEnitities.Length == 2)
+            if (m_OpponentEntities.Length == 2)
             {
                 for (int i = 0; i < 2; i++)
                 {
-                    m_OpponentEnitities[i].Animation.animator.StartPlayback();
+                    m_OpponentEntities[i].Animation.animator.StartPlayback();
                 }
             }
 
@@ -838,15 +838,15 @@ namespace Game
         IEnumerator ShowRecordAnim(List<GameSkillsData> data)
         {
             recordRole.Animation.animator.StopPlayback();
-            for (int i = 0; i < m_TeamRoleEnitities.Length; i++)
+            for (int i = 0; i < m_TeamRoleEntities.Length; i++)
             {
-                m_TeamRoleEnitities[i].Animation.animator.StopPlayback();
+                m_TeamRoleEntities[i].Animation.animator.StopPlayback();
             }
 
             battleRole.Animation.animator.StopPlayback();
-            for (int i = 0; i < m_OpponentEnitities.Length; i++)
+            for (int i = 0; i < m_OpponentEntities.Length; i++)
             {
-                m_OpponentEnitities[i].Animation.animator.StopPlayback();
+                m_OpponentEntities[i].Animation.animator.StopPlayback();
             }
 
             InitPlayerForPopupPos();
@@ -858,9 +858,9 @@ namespace Game
                 int targetIndex = 0;
                 Debug.LogError("enter");
                 ChangeAndPlayAnim(recordRole.Animation.animator, data[i].m_AnimName);
-                for (int j = 0; j < m_TeamRoleEnitities.Length; j++)
+                for (int j = 0; j < m_TeamRoleEntities.Length; j++)
                 {
-                    ChangeAndPlayAnim(m_TeamRoleEnitities[j].Animation.animator, data[i].m_AnimName);
+                    ChangeAndPlayAnim(m_TeamRoleEntities[j].Animation.animator, data[i].m_AnimName);
                 }
 
                 bool needLookAt = data[i].needLookAt;
@@ -948,12 +948,12 @@ namespace Game
             m_DanceVSControl.ShowVSSecondStep(recordVideoData.m_BattlerName, recordVideoData.m_BattlerRankIndex);
 
             // Battler crew members appear one by one, 0.2 seconds apart, then the lead.
-            for (int i = 0; i < m_OpponentEnitities.Length; i++)
+            for (int i = 0; i < m_OpponentEntities.Length; i++)
             {
                 if (recordVideoData.m_BattlerCrewIndex != -1)
                 {
-                    m_OpponentEnitities[i].gameObject.SetActive(true);
-                    m_OpponentEnitities[i].Animation.Play(contestData.ContestStandBy);
+                    m_OpponentEntities[i].gameObject.SetActive(true);
+                    m_OpponentEntities[i].Animation.Play(contestData.ContestStandBy);
                     TallenorAudio.PlaySound(TallenorAudioID.Dance_CardsIn, false);
                     yield return new WaitForSeconds(0.2f);
                 }
@@ -968,17 +968,17 @@ namespace Game
             m_DanceVSControl.gameObject.SetActive(false);
             yield return new WaitForSeconds(0.5f);
             ShowBattlerName(false);
-            for (int i = 0; i < m_OpponentEnitities.Length; i++)
+            for (int i = 0; i < m_OpponentEntities.Length; i++)
             {
-                m_OpponentEnitities[i].gameObject.SetActive(false);
+                m_OpponentEntities[i].gameObject.SetActive(false);
             }
             battleRole.gameObject.SetActive(false);
             recordRole.Animation.Play(GetRandomProvocationAnim());
-            for (int i = 0; i < m_TeamRoleEnitities.Length; i++)
+            for (int i = 0; i < m_TeamRoleEntities.Length; i++)
             {
                 if (recordVideoData.m_PlayerCrewIndex != -1)
                 {
-                    m_TeamRoleEnitities[i].Animation.Play(GetRandomProvocationAnim());
+                    m_TeamRoleEntities[i].Animation.Play(GetRandomProvocationAnim());
                 }
             }
             anim = GameCameraAniControl.CreateCameraAnim("CameraAnim/camera@contest_enter01", CameraAnimRoot);
@@ -993,18 +993,18 @@ namespace Game
             ShowPlayerName(false);
             if (recordVideoData.m_BattlerCrewIndex != -1)
             {
-                for (int i = 0; i < m_OpponentEnitities.Length; i++)
+                for (int i = 0; i < m_OpponentEntities.Length; i++)
                 {
-                    m_OpponentEnitities[i].gameObject.SetActive(true);
-                    m_OpponentEnitities[i].Animation.Play(GetRandomProvocationAnim());
+                    m_OpponentEntities[i].gameObject.SetActive(true);
+                    m_OpponentEntities[i].Animation.Play(GetRandomProvocationAnim());
                 }
             }
 
             battleRole.gameObject.SetActive(true);
             battleRole.Animation.Play(GetRandomProvocationAnim());
-            for (int i = 0; i < m_TeamRoleEnitities.Length; i++)
+            for (int i = 0; i < m_TeamRoleEntities.Length; i++)
             {
-                m_TeamRoleEnitities[i].gameObject.SetActive(false);
+                m_TeamRoleEntities[i].gameObject.SetActive(false);
             }
             recordRole.gameObject.SetActive(false);
             anim = GameCameraAniControl.CreateCameraAnim("CameraAnim/camera@contest_enter02", CameraAnimRoot);
@@ -1027,9 +1027,9 @@ namespace Game
 
             if (recordVideoData.m_BattlerCrewIndex != -1)
             {
-                for (int i = 0; i < m_OpponentEnitities.Length; i++)
+                for (int i = 0; i < m_OpponentEntities.Length; i++)
                 {
-                    m_OpponentEnitities[i].Animation.Play(contestData.ContestStandBy);
+                    m_OpponentEntities[i].Animation.Play(contestData.ContestStandBy);
                 }
             }
             battleRole.Animation.Play(contestData.ContestStandBy);
@@ -1042,13 +1042,13 @@ namespace Game
             {
                 if (recordVideoData.m_BattlerCrewIndex != -1)
                 {
-                    for (int j = 0; j < m_OpponentEnitities.Length; j++)
+                    for (int j = 0; j < m_OpponentEntities.Length; j++)
                     {
-                        m_OpponentEnitities[j].transform.localPosition = contestData.m_BattlerTeamWaitPos[j];
-                        m_OpponentEnitities[j].transform.localEulerAngles = new Vector3(0, 65, 0);
+                        m_OpponentEntities[j].transform.localPosition = contestData.m_BattlerTeamWaitPos[j];
+                        m_OpponentEntities[j].transform.localEulerAngles = new Vector3(0, 65, 0);
 
-                        m_OpponentEnitities[j].Animation.SetAutoSwithEnable(true);
-                        m_OpponentEnitities[j].Animation.Play(GetRandomStandbyAnim());
+                        m_OpponentEntities[j].Animation.SetAutoSwithEnable(true);
+                        m_OpponentEntities[j].Animation.Play(GetRandomStandbyAnim());
                     }
                 }
 
@@ -1060,11 +1060,11 @@ namespace Game
 
                 if (recordVideoData.m_PlayerCrewIndex != -1)
                 {
-                    for (int j = 0; j < m_TeamRoleEnitities.Length; j++)
+                    for (int j = 0; j < m_TeamRoleEntities.Length; j++)
                     {
-                        m_TeamRoleEnitities[j].transform.localPosition = contestData.m_PlayDancePos[j];
-                        m_TeamRoleEnitities[j].transform.localEulerAngles = Vector3.zero;
-                        m_TeamRoleEnitities[j].gameObject.SetActive(true);
+                        m_TeamRoleEntities[j].transform.localPosition = contestData.m_PlayDancePos[j];
+                        m_TeamRoleEntities[j].transform.localEulerAngles = Vector3.zero;
+                        m_TeamRoleEntities[j].gameObject.SetActive(true);
                     }
                 }
                 recordRole.transform.localPosition = contestData.m_PlayDancePos[2];
@@ -1074,10 +1074,10 @@ namespace Game
                 recordRole.Animation.SetAutoSwithEnable(false);
                 if (recordVideoData.m_PlayerCrewIndex != -1)
                 {
-                    for (int j = 0; j < m_TeamRoleEnitities.Length; j++)
+                    for (int j = 0; j < m_TeamRoleEntities.Length; j++)
                     {
-                        m_TeamRoleEnitities[j].Animation.Play(contestData.ContestStandBy);
-                        m_TeamRoleEnitities[j].Animation.SetAutoSwithEnable(false);
+                        m_TeamRoleEntities[j].Animation.Play(contestData.ContestStandBy);
+                        m_TeamRoleEntities[j].Animation.SetAutoSwithEnable(false);
                     }
                 }
 
@@ -1136,10 +1136,10 @@ namespace Game
 
                 if (recordVideoData.m_BattlerCrewIndex != -1)
                 {
-                    for (int j = 0; j < m_OpponentEnitities.Length; j++)
+                    for (int j = 0; j < m_OpponentEntities.Length; j++)
                     {
-                        m_OpponentEnitities[j].Animation.Play(GetRandomProvocationAnim());
-                        m_OpponentEnitities[j].Animation.SetAutoSwithEnable(false);
+                        m_OpponentEntities[j].Animation.Play(GetRandomProvocationAnim());
+                        m_OpponentEntities[j].Animation.SetAutoSwithEnable(false);
                     }
                 }
                 battleRole.Animation.Play(GetRandomProvocationAnim());
@@ -1166,13 +1166,13 @@ namespace Game
                 // degrees.
                 if (recordVideoData.m_BattlerCrewIndex != -1)
                 {
-                    for (int j = 0; j < m_OpponentEnitities.Length; j++)
+                    for (int j = 0; j < m_OpponentEntities.Length; j++)
                     {
-                        m_OpponentEnitities[j].transform.localPosition = contestData.m_PlayDancePos[j];
-                        m_OpponentEnitities[j].transform.localEulerAngles = Vector3.zero;
+                        m_OpponentEntities[j].transform.localPosition = contestData.m_PlayDancePos[j];
+                        m_OpponentEntities[j].transform.localEulerAngles = Vector3.zero;
 
 
-                        m_OpponentEnitities[j].Animation.Play(contestData.ContestStandBy);
+                        m_OpponentEntities[j].Animation.Play(contestData.ContestStandBy);
                     }
                 }
                 battleRole.transform.localPosition = contestData.m_PlayDancePos[2];
@@ -1185,13 +1185,13 @@ namespace Game
                 recordRole.Animation.Play(GetRandomStandbyAnim());
                 if (recordVideoData.m_PlayerCrewIndex != -1)
                 {
-                    for (int j = 0; j < m_TeamRoleEnitities.Length; j++)
+                    for (int j = 0; j < m_TeamRoleEntities.Length; j++)
                     {
-                        m_TeamRoleEnitities[j].transform.localPosition = contestData.m_PlayerTeamWaitPos[j];
-                        m_TeamRoleEnitities[j].transform.localEulerAngles = new Vector3(0, -65, 0);
+                        m_TeamRoleEntities[j].transform.localPosition = contestData.m_PlayerTeamWaitPos[j];
+                        m_TeamRoleEntities[j].transform.localEulerAngles = new Vector3(0, -65, 0);
 
-                        m_TeamRoleEnitities[j].Animation.SetAutoSwithEnable(true);
-                        m_TeamRoleEnitities[j].Animation.Play(GetRandomStandbyAnim());
+                        m_TeamRoleEntities[j].Animation.SetAutoSwithEnable(true);
+                        m_TeamRoleEntities[j].Animation.Play(GetRandomStandbyAnim());
                     }
                 }
 
@@ -1257,9 +1257,9 @@ namespace Game
                     recordRole.Animation.Play(GetRandomProvocationAnim());
                     if (recordVideoData.m_PlayerCrewIndex != -1)
                     {
-                        for (int j = 0; j < m_TeamRoleEnitities.Length; j++)
+                        for (int j = 0; j < m_TeamRoleEntities.Length; j++)
                         {
-                            m_TeamRoleEnitities[j].Animation.Play(GetRandomProvocationAnim());
+                            m_TeamRoleEntities[j].Animation.Play(GetRandomProvocationAnim());
                         }
                     }
 
@@ -1280,9 +1280,9 @@ namespace Game
                     recordRole.Animation.Play(contestData.ContestStandBy);
                     if (recordVideoData.m_PlayerCrewIndex != -1)
                     {
-                        for (int j = 0; j < m_TeamRoleEnitities.Length; j++)
+                        for (int j = 0; j < m_TeamRoleEntities.Length; j++)
                         {
-                            m_TeamRoleEnitities[j].Animation.Play(contestData.ContestStandBy);
+                            m_TeamRoleEntities[j].Animation.Play(contestData.ContestStandBy);
                         }        
                     }
 
@@ -1403,19 +1403,19 @@ namespace Game
             if (roleType == RoleType.Player)
             {
                 ChangeAndPlayAnim(recordRole.Animation.animator, data.m_AnimName);
-                if (recordVideoData.m_PlayerCrewIndex != -1 && m_TeamRoleEnitities.Length == 2)
+                if (recordVideoData.m_PlayerCrewIndex != -1 && m_TeamRoleEntities.Length == 2)
                 {
-                    ChangeAndPlayAnim(m_TeamRoleEnitities[0].Animation.animator, data.m_AnimName);
-                    ChangeAndPlayAnim(m_TeamRoleEnitities[1].Animation.animator, data.m_AnimName);
+                    ChangeAndPlayAnim(m_TeamRoleEntities[0].Animation.animator, data.m_AnimName);
+                    ChangeAndPlayAnim(m_TeamRoleEntities[1].Animation.animator, data.m_AnimName);
                 }
             }
             else
             {
                 if (recordVideoData.m_BattlerCrewIndex != -1)
                 {
-                    for (int i = 0; i < m_OpponentEnitities.Length; i++)
+                    for (int i = 0; i < m_OpponentEntities.Length; i++)
                     {
-                        ChangeAndPlayAnim(m_OpponentEnitities[i].Animation.animator, data.m_AnimName);
+                        ChangeAndPlayAnim(m_OpponentEntities[i].Animation.animator, data.m_AnimName);
                     }
                 }
                 ChangeAndPlayAnim(battleRole.Animation.animator, data.m_AnimName);
@@ -1431,7 +1431,7 @@ namespace Game
             }
         }
 
-        IEnumerator PlayContestShowRadnom(TallenorRoleEntity role)
+        IEnumerator PlayContestShowRandom(TallenorRoleEntity role)
         {
             // Picks 1 to 3. The list index is one lower and the camera path uses the number
             // directly, so 2 gives ContestShowAnim[1] and "camera@dance_show02". The wait is the
