@@ -70,7 +70,7 @@ public class ClinicSceneManager: GameGenericSceneBase
     [Inject]
     public EndSceneSignal endSceneSignal { get; set; }
 
-    private Coroutine mCharaterAnim;
+    private Coroutine mCharacterAnim;
 
     //Touch Particle
     [SerializeField]
@@ -121,13 +121,13 @@ public class ClinicSceneManager: GameGenericSceneBase
     /// </summary>
     void PlayItemAnim(GameClinicItemId id)
     {
-        if (mCharaterAnim != null)
+        if (mCharacterAnim != null)
         {
-            StopCoroutine(mCharaterAnim);
-            mCharaterAnim = null;  
+            StopCoroutine(mCharacterAnim);
+            mCharacterAnim = null;  
         }
 
-        mCharaterAnim = StartCoroutine(showItemAnim(id));
+        mCharacterAnim = StartCoroutine(showItemAnim(id));
     }
 
    IEnumerator showItemAnim(GameClinicItemId id)
@@ -246,7 +246,7 @@ public class ClinicSceneManager: GameGenericSceneBase
 
         clinicModel.Animation.Play(clinicData.ClinicStandBy);
 
-        AddHeadredEffect();
+        AddHeadRedEffect();
 
         // The hat is hidden, and the hair is re-dressed from m_CurRole below.
         clinicModel.Dress.SetDressItemsActiveByCategory("hat", false);
@@ -268,7 +268,7 @@ public class ClinicSceneManager: GameGenericSceneBase
     /// <summary>
     /// If either red material fails to load, neither one is added.
     /// </summary>
-    void AddHeadredEffect()
+    void AddHeadRedEffect()
     {
         faceMaterial = TallenorLoad.InstantiateOrCreateAssets<Material>("face_red");
         headMaterial = TallenorLoad.InstantiateOrCreateAssets<Material>("head_red");

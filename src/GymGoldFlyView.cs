@@ -14,7 +14,7 @@ public class GymGoldFlyView : GameView
 
 	public GameObject flyToTarget;
 
-    private string starPerfabName = "GymGold";
+    private string starPrefabName = "GymGold";
 
 	[Inject]
     public GymData gymData { get; set; }
@@ -40,7 +40,7 @@ public class GymGoldFlyView : GameView
 
 		float time = 0f;
 
-        GameObject moneyGo = Instantiate(Resources.Load(starPerfabName, typeof(GameObject))) as GameObject;
+        GameObject moneyGo = Instantiate(Resources.Load(starPrefabName, typeof(GameObject))) as GameObject;
         // The world position is set after parenting so the coin appears exactly at the click
         // point.
         moneyGo.transform.SetParent(ParentGameObject.transform);
@@ -52,14 +52,14 @@ public class GymGoldFlyView : GameView
 
 		TallenorAudio.PlaySound(TallenorAudioID.Button_Click_06, false);
 
-		StartCoroutine(DestoryStar(moneyGo, value));
+		StartCoroutine(DestroyStar(moneyGo, value));
 
     }
 
     /// <summary>
     /// Once the coin arrives (0.4 s) the value is sent to the score bar and the coin is removed.
     /// </summary>
-    IEnumerator DestoryStar(GameObject star, int value) {
+    IEnumerator DestroyStar(GameObject star, int value) {
 
 		yield return new WaitForSeconds(0.4f);
 

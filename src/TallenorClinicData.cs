@@ -28,7 +28,7 @@ public  class TallenorClinicData
     {
         InitClinicData();
 
-        InitAnimmationData();
+        InitAnimationData();
     }
 
 
@@ -131,7 +131,7 @@ public  class TallenorClinicData
 
     Dictionary<GameClinicItemId, CCAnimationData> ClinicAnimations;
 
-    void InitAnimmationData()
+    void InitAnimationData()
     {
         ClinicAnimations = new Dictionary<GameClinicItemId, CCAnimationData>();
         ClinicAnimations.Add(GameClinicItemId.Injector, new CCAnimationData("clinic_dazhen","voice/player@clinic_injection", WrapMode.Once));
