@@ -29,9 +29,9 @@ public class GymSceneManager : GameGenericSceneBase
     [SerializeField]
     private GymCharacterController characterController;
 
-    private SkinnedMeshRenderer HideGO;
+    private SkinnedMeshRenderer hiddenJacket;
 
-    private bool isSHowHowToPlay = false;
+    private bool isShowHowToPlay = false;
 
     protected override void Start()
     {
@@ -65,8 +65,8 @@ public class GymSceneManager : GameGenericSceneBase
             TallenorAudio.PauseAll(false);
         }
 
-        if (HideGO != null) {
-            HideGO.gameObject.SetActive(true);
+        if (hiddenJacket != null) {
+            hiddenJacket.gameObject.SetActive(true);
         }
 
         m_CurRole.Dress.SetDressItemsActiveByCoverLayer(TallenorDressCoverLayer.Head_Glasses,true);
@@ -142,12 +142,12 @@ public class GymSceneManager : GameGenericSceneBase
         base.initCharacter();
         characterController.Init();
         gymData.m_CharacterControl = characterController;
-        SkinnedMeshRenderer[] renders = m_CurRole.transform.transform.GetComponentsInChildren<SkinnedMeshRenderer>();
+        SkinnedMeshRenderer[] renders = m_CurRole.transform.GetComponentsInChildren<SkinnedMeshRenderer>();
         for (int i = 0; i < renders.Length; i++)
         {
             if (renders[i].name.Contains("jacket"))
             {
-                this.HideGO = renders[i];
+                this.hiddenJacket = renders[i];
                 renders[i].gameObject.SetActive(false);
             }
         }
@@ -158,12 +158,12 @@ public class GymSceneManager : GameGenericSceneBase
     }
     private void SelectGradeHandler() {
         // Reacts only to the first grade selection, so the how-to-play popup opens once.
-        if (isSHowHowToPlay)
+        if (isShowHowToPlay)
         {
             return;
         }
 
-        isSHowHowToPlay = true;
+        isShowHowToPlay = true;
 		// Double-button chance: Easy 10, Normal 30, Hard 50. The gap between spawns: Easy 1.2 s,
 		// Normal about 1.07 s, Hard about 1.03 s.
 		gymData.DoubleButtonRatio = gymData.gymCrtGrade == GYMGrade.Easy ? 10 : (gymData.gymCrtGrade == GYMGrade.Normal ? 30 : 50);
